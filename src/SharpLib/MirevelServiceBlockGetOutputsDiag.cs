@@ -1,0 +1,30 @@
+namespace SharpLib
+{
+    /// <summary>
+    /// Запрос состояния выходов у модуля, который отдает диагностику только сервисным запросом.
+    /// Запрос (1 байт) - код диагностического блока (MirevelDiagBlockTyp.Outputs); ответ - байты
+    /// этого блока в его раскладке, они разбираются в блок, переданный в конструктор.
+    /// </summary>
+    public class MirevelServiceBlockGetOutputsDiag : MirevelServiceBlockBase
+    {
+        private MirevelDiagBlockOutputs _block;
+
+        public MirevelServiceBlockGetOutputsDiag(MirevelDiagBlockOutputs block)
+            : base(MirevelServiceBlockTyp.GetOutputsDiag)
+        {
+            _block = block;
+        }
+
+        protected override byte[] OnRead()
+        {
+            ByteList list = new ByteList();
+            list.AddByte8((byte)_block.Typ);
+            return list.Buffer;
+        }
+
+        protected override bool OnWrite(byte[] buffer)
+        {
+            return _block.Write(buffer);
+        }
+    }
+}
