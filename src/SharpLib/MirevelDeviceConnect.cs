@@ -91,7 +91,7 @@ namespace SharpLib
         /// TCP: адрес и порт устройства
         /// </summary>
         public MirevelDeviceConnect(string address, string port, string linkPass, MirevelDeviceTyp typ, uint serial)
-            : this(DeviceConnectTyp.Tcp, new ChannelTcp(address, port.ToIntEx(0)), linkPass, typ, serial, TIMEOUT_MS)
+            : this(DeviceConnectTyp.Tcp, new ChannelTcp(address, port.ToIntEx()), linkPass, typ, serial, TIMEOUT_MS)
         {
         }
 

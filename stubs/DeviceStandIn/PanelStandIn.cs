@@ -1,0 +1,488 @@
+// A plain stand-in for a panel (not the product, not a real device): it speaks the panel
+// protocol ProtoMsrv (see src/SharpLib/ProtoMsrv.cs) over TCP on 127.0.0.1, over a serial device
+// path, and over HTTP for the web kind (POST /msrv with "Authorization: Bearer <token>").
+// It keeps what a panel keeps and answers from that state: configuration block bytes by
+// (RS-485 address, block type), diagnostic and service answer bytes by (address, type), time,
+// guard state per section, relays, battery hours, journal records by bank, received firmware
+// packets, the key secret, Bluetooth devices and temperature sensors it "sees", analog inputs.
+// It refuses a wrong link password and an HTTP request without the token it was given.
+// Tests start it in-process (new PanelStandIn(...), StartTcp / StartSerial / StartHttp, Stop);
+// `dotnet run --project stubs/DeviceStandIn -- --help` runs it on its own.
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
+using SharpLib;
+
+namespace DeviceStandIn
+{
+    /// <summary>
+    /// Session of one link (TCP connection, serial port, or the HTTP endpoint)
+    /// </summary>
+    public class StandInSession
+    {
+        public bool IsSignedIn;
+        public int SignInBoot;
+        public byte[] Nonce;
+        /// <summary>HTTP requests are signed in by the token, not by SignIn</summary>
+        public bool IsWeb;
+    }
+
+    public partial class PanelStandIn : IDisposable
+    {
+        private readonly object _state = new object();
+
+        private MirevelDeviceTyp _typ;
+        private uint _serial;
+        private string _linkPass;
+        private byte _verHi = 1, _verLo = 0, _verLit = 0, _hwRev = 1, _swRev = 1;
+        private ushort _verBase = 1;
+        private int _boot;
+
+        private readonly HashSet<int> _modules = new HashSet<int> { 0 };
+        private readonly Dictionary<(int, int), byte[]> _blocks = new Dictionary<(int, int), byte[]>();
+        private readonly Dictionary<(int, int), List<byte>> _blockParts = new Dictionary<(int, int), List<byte>>();
+        private readonly Dictionary<(int, int), byte[]> _diag = new Dictionary<(int, int), byte[]>();
+        private readonly Dictionary<(int, int), byte[]> _service = new Dictionary<(int, int), byte[]>();
+        private readonly Dictionary<int, int> _guard = new Dictionary<int, int>();
+        private readonly Dictionary<int, bool> _relays = new Dictionary<int, bool>();
+        private readonly Dictionary<int, uint> _batteryHours = new Dictionary<int, uint>();
+        private readonly Dictionary<int, List<byte[]>> _journal = new Dictionary<int, List<byte[]>>();
+        private readonly List<byte[]> _firmwarePackets = new List<byte[]>();
+        private readonly List<(byte[] Mac, string Name)> _bluetooth = new List<(byte[], string)>();
+        private readonly List<ulong> _temperatureSensors = new List<ulong>();
+        private readonly Dictionary<int, (float Value, float Real)> _analogIn = new Dictionary<int, (float, float)>();
+        private readonly Dictionary<(int, int), float> _analogIn2 = new Dictionary<(int, int), float>();
+        private float[] _telemEx = new float[0];
+        private TimeSpan _timeOffset = TimeSpan.Zero;
+        private bool _isBluetoothSearching;
+        private bool _isTemperatureSearching;
+        private bool _isKeysSecretPrepared;
+        private byte[] _keysSecret;
+        private uint _ktsVibroPower;
+        private int _restartCount;
+        private int _factoryCount;
+
+        public const string FACTORY_LINK_PASS = "11111";
+
+        public PanelStandIn(MirevelDeviceTyp typ, uint serial, string linkPass)
+        {
+            _typ = typ;
+            _serial = serial;
+            _linkPass = linkPass;
+            RazdelCount = 4;
+            RelayCount = 8;
+        }
+
+        #region State seen and set by the host
+
+        public MirevelDeviceTyp Typ { get { return _typ; } }
+        public uint Serial { get { return _serial; } }
+        public string LinkPass { get { lock (_state) return _linkPass; } set { lock (_state) _linkPass = value; } }
+        /// <summary>Sections (razdel) 0..RazdelCount-1 can be armed</summary>
+        public int RazdelCount { get; set; }
+        /// <summary>Outputs 0..RelayCount-1 can be switched</summary>
+        public int RelayCount { get; set; }
+
+        public void SetVersion(byte hi, byte lo, byte lit, ushort verBase, byte hwRev, byte swRev)
+        {
+            lock (_state) { _verHi = hi; _verLo = lo; _verLit = lit; _verBase = verBase; _hwRev = hwRev; _swRev = swRev; }
+        }
+
+        /// <summary>A module answering on the RS-485 address (0, the panel, always answers)</summary>
+        public void AddModule(int addr) { lock (_state) _modules.Add(addr); }
+
+        public byte[] GetBlock(int addr, DeviceBlockBaseTyp typ)
+        {
+            lock (_state) return _blocks.TryGetValue((addr, (int)typ), out byte[] b) ? (byte[])b.Clone() : null;
+        }
+
+        public void SetBlock(int addr, DeviceBlockBaseTyp typ, byte[] bytes) { lock (_state) _blocks[(addr, (int)typ)] = (byte[])bytes.Clone(); }
+
+        /// <summary>Bytes of a diagnostic block (code MirevelDiagBlockTyp) the panel reports</summary>
+        public void SetDiag(int addr, byte typ, byte[] bytes) { lock (_state) _diag[(addr, typ)] = (byte[])bytes.Clone(); }
+
+        /// <summary>Answer bytes of a service request (code MirevelServiceBlockTyp)</summary>
+        public void SetService(int addr, byte typ, byte[] bytes) { lock (_state) _service[(addr, typ)] = (byte[])bytes.Clone(); }
+
+        /// <summary>Guard state of a section: 0 disarmed, 1 armed</summary>
+        public int GetGuard(int razdel) { lock (_state) return _guard.TryGetValue(razdel, out int s) ? s : 0; }
+
+        public bool GetRelay(int index) { lock (_state) return _relays.TryGetValue(index, out bool on) && on; }
+
+        public uint GetBatteryHours(int addr) { lock (_state) return _batteryHours.TryGetValue(addr, out uint h) ? h : 0; }
+
+        public void SetBatteryHours(int addr, uint hours) { lock (_state) _batteryHours[addr] = hours; }
+
+        /// <summary>The panel's clock</summary>
+        public DateTime Now
+        {
+            get { lock (_state) return DateTime.Now + _timeOffset; }
+            set { lock (_state) _timeOffset = value - DateTime.Now; }
+        }
+
+        public int RestartCount { get { lock (_state) return _restartCount; } }
+        public int FactoryCount { get { lock (_state) return _factoryCount; } }
+        public uint KtsVibroPower { get { lock (_state) return _ktsVibroPower; } }
+        public byte[] KeysSecret { get { lock (_state) return _keysSecret; } }
+
+        public List<byte[]> GetFirmwarePackets() { lock (_state) return new List<byte[]>(_firmwarePackets); }
+
+        public void AddJournalRecord(int bank, byte[] record)
+        {
+            lock (_state)
+            {
+                if (!_journal.TryGetValue(bank, out List<byte[]> list))
+                    _journal[bank] = list = new List<byte[]>();
+                list.Add((byte[])record.Clone());
+            }
+        }
+
+        public List<byte[]> GetJournal(int bank)
+        {
+            lock (_state) return _journal.TryGetValue(bank, out List<byte[]> list) ? new List<byte[]>(list) : new List<byte[]>();
+        }
+
+        /// <summary>A Bluetooth device in range (6-byte MAC)</summary>
+        public void AddBluetooth(byte[] mac, string name) { lock (_state) _bluetooth.Add(((byte[])mac.Clone(), name)); }
+
+        /// <summary>A 1-Wire temperature sensor on the bus (ROM code)</summary>
+        public void AddTemperatureSensor(ulong rom) { lock (_state) _temperatureSensors.Add(rom); }
+
+        public void SetAnalogIn(int input, float value, float real) { lock (_state) _analogIn[input] = (value, real); }
+
+        public void SetAnalogIn2(int group, int input, float value) { lock (_state) _analogIn2[(group, input)] = value; }
+
+        /// <summary>Temperatures of the external telemetry sensors</summary>
+        public void SetTelemEx(float[] values) { lock (_state) _telemEx = (float[])values.Clone(); }
+
+        #endregion
+
+        #region Protocol
+
+        /// <summary>
+        /// Answer to one request frame of a session
+        /// </summary>
+        public ProtoMsrv.Frame Process(StandInSession session, ProtoMsrv.Frame request)
+        {
+            lock (_state)
+            {
+                MsrvCommandResult status;
+                byte[] data = null;
+                try
+                {
+                    status = Execute(session, request, out data);
+                }
+                catch (IndexOutOfRangeException)
+                {
+                    status = MsrvCommandResult.BadFormat;
+                    data = null;
+                }
+                catch (ArgumentException)
+                {
+                    status = MsrvCommandResult.BadFormat;
+                    data = null;
+                }
+                catch (StandInError e)
+                {
+                    status = MsrvCommandResult.Error;
+                    data = Encoding.UTF8.GetBytes(e.Message);
+                }
+                return new ProtoMsrv.Frame(request.Seq, request.Addr, request.Cmd, (byte)status, data);
+            }
+        }
+
+        private class StandInError : Exception
+        {
+            public StandInError(string text) : base(text) { }
+        }
+
+        private MsrvCommandResult Execute(StandInSession session, ProtoMsrv.Frame request, out byte[] answer)
+        {
+            answer = null;
+            int addr = request.Addr;
+            DeviceCmd cmd = (DeviceCmd)request.Cmd;
+            ByteList data = new ByteList(request.Data);
+            ByteList result = new ByteList();
+
+            if (!_modules.Contains(addr))
+                return MsrvCommandResult.DevNoAnswer;
+
+            // Commands without sign-in
+            if (cmd == DeviceCmd.Ping)
+                return MsrvCommandResult.Ok;
+            if (cmd == DeviceCmd.GetNonce)
+            {
+                session.Nonce = RandomNumberGenerator.GetBytes(ProtoMsrv.NONCE_SIZE);
+                answer = session.Nonce;
+                return MsrvCommandResult.Ok;
+            }
+            if (cmd == DeviceCmd.SignIn)
+            {
+                byte mode = data.GetByte8();
+                byte[] payload = data.GetBuffer(request.Data.Length - 1);
+                bool isRight;
+                if (mode == ProtoMsrv.SIGN_IN_PLAIN)
+                    isRight = Encoding.UTF8.GetString(payload) == _linkPass;
+                else if (mode == ProtoMsrv.SIGN_IN_ENCRYPTED)
+                {
+                    isRight = session.Nonce != null && Mem.Compare(payload, ProtoMsrv.SignInHash(session.Nonce, _linkPass));
+                    session.Nonce = null;
+                }
+                else
+                    return MsrvCommandResult.BadFormat;
+                if (!isRight)
+                {
+                    session.IsSignedIn = false;
+                    return MsrvCommandResult.WrongPassword;
+                }
+                session.IsSignedIn = true;
+                session.SignInBoot = _boot;
+                result.AddByte16((ushort)_typ);
+                result.AddByte32(_serial);
+                result.AddByte8(_verHi);
+                result.AddByte8(_verLo);
+                result.AddByte8(_verLit);
+                result.AddByte16(_verBase);
+                result.AddByte8(_hwRev);
+                result.AddByte8(_swRev);
+                answer = result.Buffer;
+                return MsrvCommandResult.Ok;
+            }
+
+            bool isSignedIn = session.IsWeb || (session.IsSignedIn && session.SignInBoot == _boot);
+            if (!isSignedIn)
+                return MsrvCommandResult.NotSignedIn;
+
+            switch (cmd)
+            {
+                case DeviceCmd.SignOut:
+                    session.IsSignedIn = false;
+                    return MsrvCommandResult.Ok;
+
+                case DeviceCmd.ReadBlock:
+                    {
+                        int typ = data.GetByte8();
+                        int part = (sbyte)data.GetByte8();
+                        int parts = data.GetByte8();
+                        if (!_blocks.TryGetValue((addr, typ), out byte[] bytes))
+                            return MsrvCommandResult.UnknownBlock;
+                        answer = ProtoMsrv.GetPart(bytes, part, parts);
+                        return MsrvCommandResult.Ok;
+                    }
+
+                case DeviceCmd.WriteBlock:
+                    {
+                        int typ = data.GetByte8();
+                        int part = (sbyte)data.GetByte8();
+                        int parts = data.GetByte8();
+                        byte[] bytes = data.GetBuffer(request.Data.Length - 3);
+                        if (part < 0 || parts <= 1)
+                        {
+                            if (bytes.Length == 0)
+                                throw new StandInError("Пустой блок " + ((DeviceBlockBaseTyp)typ).ToText());
+                            _blocks[(addr, typ)] = bytes;
+                            return MsrvCommandResult.Ok;
+                        }
+                        if (part == 0)
+                            _blockParts[(addr, typ)] = new List<byte>();
+                        if (!_blockParts.TryGetValue((addr, typ), out List<byte> collected))
+                            throw new StandInError("Нет начала блока " + ((DeviceBlockBaseTyp)typ).ToText());
+                        collected.AddRange(bytes);
+                        if (part == parts - 1)
+                        {
+                            _blocks[(addr, typ)] = collected.ToArray();
+                            _blockParts.Remove((addr, typ));
+                        }
+                        return MsrvCommandResult.Ok;
+                    }
+
+                case DeviceCmd.ReadDiag:
+                    {
+                        int typ = data.GetByte8();
+                        int part = (sbyte)data.GetByte8();
+                        int parts = data.GetByte8();
+                        if (!_diag.TryGetValue((addr, typ), out byte[] bytes))
+                            return MsrvCommandResult.UnknownBlock;
+                        answer = ProtoMsrv.GetPart(bytes, part, parts);
+                        return MsrvCommandResult.Ok;
+                    }
+
+                case DeviceCmd.ReadService:
+                    {
+                        int typ = data.GetByte8();
+                        if (!_service.TryGetValue((addr, typ), out byte[] bytes))
+                            return MsrvCommandResult.UnknownBlock;
+                        answer = bytes;
+                        return MsrvCommandResult.Ok;
+                    }
+
+                case DeviceCmd.SetGuard:
+                    {
+                        int razdel = data.GetByte8();
+                        int state = data.GetByte8();
+                        if (razdel >= RazdelCount)
+                            throw new StandInError("Раздел " + (razdel + 1) + " не существует");
+                        _guard[razdel] = state;
+                        return MsrvCommandResult.Ok;
+                    }
+
+                case DeviceCmd.SetRele:
+                    {
+                        int index = data.GetByte16();
+                        bool on = data.GetByte8() != 0;
+                        if (index >= RelayCount)
+                            throw new StandInError("Выход " + (index + 1) + " не существует");
+                        _relays[index] = on;
+                        return MsrvCommandResult.Ok;
+                    }
+
+                case DeviceCmd.SetTime:
+                    {
+                        DateTime time = new DateTime(data.GetByte16(), data.GetByte8(), data.GetByte8(), data.GetByte8(), data.GetByte8(), data.GetByte8());
+                        _timeOffset = time - DateTime.Now;
+                        return MsrvCommandResult.Ok;
+                    }
+
+                case DeviceCmd.Restart:
+                    // Every session has to sign in again after the restart
+                    _restartCount++;
+                    _boot++;
+                    return MsrvCommandResult.Ok;
+
+                case DeviceCmd.Factory:
+                    _factoryCount++;
+                    _boot++;
+                    _blocks.Clear();
+                    _blockParts.Clear();
+                    _guard.Clear();
+                    _relays.Clear();
+                    _keysSecret = null;
+                    _linkPass = FACTORY_LINK_PASS;
+                    return MsrvCommandResult.Ok;
+
+                case DeviceCmd.BatteryHoursGet:
+                    result.AddByte32(_batteryHours.TryGetValue(addr, out uint hours) ? hours : 0);
+                    answer = result.Buffer;
+                    return MsrvCommandResult.Ok;
+
+                case DeviceCmd.BatteryHoursSet:
+                    _batteryHours[addr] = data.GetByte32();
+                    return MsrvCommandResult.Ok;
+
+                case DeviceCmd.KeysSecretWrite:
+                    {
+                        int stage = data.GetByte8();
+                        if (stage == 1)
+                        {
+                            _isKeysSecretPrepared = true;
+                            return MsrvCommandResult.Ok;
+                        }
+                        if (stage != 2)
+                            return MsrvCommandResult.BadFormat;
+                        byte[] secret = data.GetBuffer(8);
+                        if (!_isKeysSecretPrepared)
+                            throw new StandInError("Запись секрета не подготовлена");
+                        _keysSecret = secret;
+                        _isKeysSecretPrepared = false;
+                        return MsrvCommandResult.Ok;
+                    }
+
+                case DeviceCmd.SearchBluetooth:
+                    // The first request starts the search, the next one gets what is in range
+                    if (!_isBluetoothSearching)
+                    {
+                        _isBluetoothSearching = true;
+                        return MsrvCommandResult.InProgress;
+                    }
+                    _isBluetoothSearching = false;
+                    for (int i = 0; i < MirevelDeviceConnect.BLUETOOTH_SEARCH_COUNT; i++)
+                    {
+                        byte[] mac = i < _bluetooth.Count ? _bluetooth[i].Mac : new byte[6];
+                        byte[] name = Encoding.UTF8.GetBytes(i < _bluetooth.Count ? _bluetooth[i].Name : "");
+                        result.AddBufferLimited(mac, 6);
+                        result.AddByte8((byte)name.Length);
+                        result.AddBufferLimited(name, name.Length);
+                    }
+                    answer = result.Buffer;
+                    return MsrvCommandResult.Ok;
+
+                case DeviceCmd.SearchTemperatureSensors:
+                    if (!_isTemperatureSearching)
+                    {
+                        _isTemperatureSearching = true;
+                        return MsrvCommandResult.InProgress;
+                    }
+                    _isTemperatureSearching = false;
+                    for (int i = 0; i < MirevelDeviceConnect.TEMPERATURE_SENSORS_COUNT; i++)
+                    {
+                        ulong rom = i < _temperatureSensors.Count ? _temperatureSensors[i] : 0;
+                        result.AddByte32((uint)rom);
+                        result.AddByte32((uint)(rom >> 32));
+                    }
+                    answer = result.Buffer;
+                    return MsrvCommandResult.Ok;
+
+                case DeviceCmd.SibAnalogIn:
+                    {
+                        int input = data.GetByte8();
+                        _analogIn.TryGetValue(input, out (float Value, float Real) v);
+                        result.AddFloat(v.Value);
+                        result.AddFloat(v.Real);
+                        answer = result.Buffer;
+                        return MsrvCommandResult.Ok;
+                    }
+
+                case DeviceCmd.SibAnalogIn2:
+                    {
+                        int group = data.GetByte8();
+                        int input = data.GetByte8();
+                        _analogIn2.TryGetValue((group, input), out float v);
+                        result.AddFloat(v);
+                        answer = result.Buffer;
+                        return MsrvCommandResult.Ok;
+                    }
+
+                case DeviceCmd.TelemExDiag:
+                    result.AddByte8((byte)_telemEx.Length);
+                    foreach (float t in _telemEx)
+                        result.AddFloat(t);
+                    answer = result.Buffer;
+                    return MsrvCommandResult.Ok;
+
+                case DeviceCmd.KtsVibroTest:
+                    _ktsVibroPower = data.GetByte32();
+                    return MsrvCommandResult.Ok;
+
+                case DeviceCmd.SbinPacket:
+                    // The packet is kept; the answer is one result byte, 0 - accepted
+                    _firmwarePackets.Add(request.Data);
+                    answer = new byte[] { 0 };
+                    return MsrvCommandResult.Ok;
+
+                case DeviceCmd.JournalRead:
+                    {
+                        int bank = data.GetByte8();
+                        int first = (int)data.GetByte32();
+                        int count = data.GetByte16();
+                        List<byte[]> records = _journal.TryGetValue(bank, out List<byte[]> list) ? list : new List<byte[]>();
+                        result.AddByte32((uint)records.Count);
+                        for (int i = first; i < records.Count && i < first + count; i++)
+                        {
+                            result.AddByte16((ushort)records[i].Length);
+                            result.AddBufferLimited(records[i], records[i].Length);
+                        }
+                        answer = result.Buffer;
+                        return MsrvCommandResult.Ok;
+                    }
+
+                case DeviceCmd.JournalClear:
+                    _journal.Remove(data.GetByte8());
+                    return MsrvCommandResult.Ok;
+            }
+            return MsrvCommandResult.UnknownCmd;
+        }
+
+        #endregion
+    }
+}
