@@ -251,7 +251,12 @@ namespace DriveConfigurator.Tests
                 Assert.Equal(70u, panel.KtsVibroPower);
                 Assert.Equal(new byte[] { 0 }, device.WriteSbinPacket(0, new byte[] { 0x55, 1, 2 }));
                 Assert.Equal(new byte[] { 0x55, 1, 2 }, panel.GetFirmwarePackets()[0]);
-                device.Disconnect(false);
+
+                // Factory reset: default link password, the link is closed
+                Assert.True(device.UnencryptedFactory(), device.LastError.Message);
+                Assert.Equal(1, panel.FactoryCount);
+                Assert.Equal("11111", panel.LinkPass);
+                Assert.False(device.IsConnected);
             }
         }
 
