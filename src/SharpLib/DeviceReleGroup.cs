@@ -1,0 +1,12 @@
+namespace SharpLib
+{
+    /// <summary>
+    /// Группа реле устройства (хранится в XML-файле устройства)
+    /// </summary>
+    public class DeviceReleGroup
+    {
+        public DeviceReleGroup()
+        {
+        }
+    }
+}
