@@ -58,7 +58,7 @@ namespace SharpLib
         {
             BlueState = 0;
             BlueName = "";
-            BlueAdr = MacFromBytes(new Byte[MAC_SIZE]);
+            BlueAdr = new BluetoothMac();
             BluePin = "0000";
         }
 
@@ -67,7 +67,7 @@ namespace SharpLib
             ByteList list = new ByteList();
             list.AddByte8(BlueState);
             list.AddBufferLimited(Encoding.UTF8.GetBytes(BlueName), NAME_SIZE);
-            list.AddBufferLimited(MacToBytes(BlueAdr), MAC_SIZE);
+            list.AddBufferLimited(BlueAdr.Buffer, MAC_SIZE);
             list.AddBufferLimited(Encoding.ASCII.GetBytes(BluePin), PIN_SIZE);
             return list.Buffer;
         }
@@ -77,7 +77,7 @@ namespace SharpLib
             ByteList list = new ByteList(new ByteList(buffer).GetBuffer(TOTAL_SIZE));
             BlueState = list.GetByte8();
             BlueName = BytesToString(Encoding.UTF8, list.GetBuffer(NAME_SIZE));
-            BlueAdr = MacFromBytes(list.GetBuffer(MAC_SIZE));
+            BlueAdr = new BluetoothMac() { Buffer = list.GetBuffer(MAC_SIZE) };
             BluePin = BytesToString(Encoding.ASCII, list.GetBuffer(PIN_SIZE));
             return true;
         }
@@ -86,33 +86,6 @@ namespace SharpLib
         {
             int length = Array.IndexOf(bytes, (Byte)0);
             return encoding.GetString(bytes, 0, length < 0 ? bytes.Length : length);
-        }
-
-        /// <summary>
-        /// Байты адреса из его текста "AA:BB:CC:DD:EE:FF"; нечитаемый текст дает нулевой адрес
-        /// </summary>
-        private static Byte[] MacToBytes(BluetoothMac mac)
-        {
-            Byte[] bytes = new Byte[MAC_SIZE];
-            String[] parts = (mac == null || mac.MacString == null) ? new String[0] : mac.MacString.Split(':');
-            if (parts.Length != MAC_SIZE)
-                return bytes;
-            for (int i = 0; i < MAC_SIZE; ++i)
-            {
-                if (!Byte.TryParse(parts[i], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out bytes[i]))
-                    return new Byte[MAC_SIZE];
-            }
-            return bytes;
-        }
-
-        private static BluetoothMac MacFromBytes(Byte[] bytes)
-        {
-            String[] parts = new String[MAC_SIZE];
-            for (int i = 0; i < MAC_SIZE; ++i)
-                parts[i] = bytes[i].ToString("X2");
-            BluetoothMac mac = new BluetoothMac();
-            mac.ToMac(String.Join(":", parts));
-            return mac;
         }
     }
 }

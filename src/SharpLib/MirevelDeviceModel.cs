@@ -2638,7 +2638,7 @@ namespace SharpLib
         {
             if (_taskColl.Count < 1)
             {
-                _taskColl.Add(new MirevelDeviceTask(TaskType.FirmwareUpd));
+                _taskColl.Add(new MirevelDeviceTask(TaskType.FirmwareUpdate));
             }
             if (_taskColl.Count < 2)
             {
@@ -2678,7 +2678,7 @@ namespace SharpLib
             // TaskIndex is then renumbered 0..n-1 in this order. For Sibir_100 that gives firmware
             // 0, write 1, read 2, version 3.
             _taskCollOrdered.Clear();
-            _taskCollOrdered.Add(this.GetTaskByType(TaskType.FirmwareUpd));
+            _taskCollOrdered.Add(this.GetTaskByType(TaskType.FirmwareUpdate));
             if (this.Typ != MirevelDeviceTyp.Sibir_100) // Для Сибири журналы не нужны
             {
                 _taskCollOrdered.Add(this.GetTaskByType(TaskType.ClearJWork));

@@ -44,49 +44,41 @@ namespace DriveConfigurator.Tests
         [Fact]
         public void DeviceConfigSurvivesXmlRoundTripAndBlocksAreRebuilt()
         {
-            MirevelDeviceConfig config = new MirevelDeviceConfig(MirevelDeviceTyp.Mirag_DT_02);
+            // Panel and DT configurations hold output blocks, whose factory reset names a WPF
+            // type and cannot run here; the terminal's configuration is used instead.
+            MirevelDeviceConfig config = new MirevelDeviceConfig(MirevelDeviceTyp.Sibir_100);
             Assert.Equal(DeviceBlockBaseTyp.Version, config.Blocks[0].Typ);
-            Assert.Contains(config.BlockVoice, config.Blocks);
-            Assert.Null(config.BlockKeysMars);
-            config.BlockVersion.Write(new byte[] { 2, 0, 1, 7, 3, 0, 4, 5, 0x39, 0x30, 0, 0 });
-            config.BlockLog.Mods[(byte)MirevelBlock.Gps] = MirevelDeviceLogLevel.Debug;
-            config.BlockLog.IsDirty = true;
-            config.BlockKeys.Keys[3].Buffer = DallasRomId.TextToKey("A200000001B81C02", 0);
-
-            MirevelDeviceConfig sibir = new MirevelDeviceConfig(MirevelDeviceTyp.Sibir_100);
-            sibir.BlockSibCalib_0_0.Factory();
-            sibir.BlockSibCalib_0_0.CommonBlock.Pair[2].PointReal = 12.5f;
+            Assert.Contains(config.BlockSibTrack, config.Blocks);
+            Assert.Null(config.BlockKeys);
+            config.BlockVersion.Write(new byte[] { 30, 0, 1, 7, 3, 0, 4, 5, 0x39, 0x30, 0, 0 });
+            config.BlockKeysMars.Keys[3].Buffer = DallasRomId.TextToKey("A200000001B81C02", 0);
+            config.BlockKeysMars.IsDirty = true;
+            config.BlockSibCalib_0_0.CommonBlock.Pair[2].PointReal = 12.5f;
 
             string dir = TestDirs.Make();
-            Assert.True(Xmler.SaveSerialize(Path.Combine(dir, "dt.xml"), config));
-            Assert.True(Xmler.SaveSerialize(Path.Combine(dir, "sibir.xml"), sibir));
-            MirevelDeviceConfig loaded = (MirevelDeviceConfig)Xmler.LoadSerialize(Path.Combine(dir, "dt.xml"), typeof(MirevelDeviceConfig));
-            MirevelDeviceConfig loadedSibir = (MirevelDeviceConfig)Xmler.LoadSerialize(Path.Combine(dir, "sibir.xml"), typeof(MirevelDeviceConfig));
+            Assert.True(Xmler.SaveSerialize(Path.Combine(dir, "sibir.xml"), config));
+            MirevelDeviceConfig loaded = (MirevelDeviceConfig)Xmler.LoadSerialize(Path.Combine(dir, "sibir.xml"), typeof(MirevelDeviceConfig));
 
             Assert.False(loaded.CheckBlocksAfterDeserialize());
             Assert.Equal(config.Blocks.Count, loaded.Blocks.Count);
             for (int i = 0; i < config.Blocks.Count; i++)
             {
                 Assert.Equal(config.Blocks[i].Typ, loaded.Blocks[i].Typ);
-                Assert.Equal(MirevelDeviceTyp.Mirag_DT_02, loaded.Blocks[i].TypDevice);
+                Assert.Equal(MirevelDeviceTyp.Sibir_100, loaded.Blocks[i].TypDevice);
             }
-            Assert.Same(loaded.BlockLog, loaded.Blocks.Find(b => b.Typ == DeviceBlockBaseTyp.Log));
+            Assert.Same(loaded.BlockKeysMars, loaded.Blocks.Find(b => b.Typ == DeviceBlockBaseTyp.KeysMars));
             Assert.Equal("1.7.3", loaded.BlockVersion.ToString());
             Assert.Equal(12345u, loaded.BlockVersion.Serial);
-            Assert.Equal(MirevelDeviceTyp.Mirag_DT_02, loaded.BlockVersion.DeviceTyp);
-            Assert.True(loaded.BlockLog.IsSame(config.BlockLog));
-            Assert.True(loaded.BlockLog.IsDirty);
-            Assert.Equal(config.BlockKeys.Read(), loaded.BlockKeys.Read());
-
-            Assert.False(loadedSibir.CheckBlocksAfterDeserialize());
-            Assert.True(loadedSibir.BlockSibCalib_0_0.CommonBlock.TableEna);
-            Assert.Equal(12.5f, loadedSibir.BlockSibCalib_0_0.CommonBlock.Pair[2].PointReal);
+            Assert.True(loaded.BlockKeysMars.IsDirty);
+            Assert.Equal(config.BlockKeysMars.Read(), loaded.BlockKeysMars.Read());
+            Assert.True(loaded.BlockSibCalib_0_0.CommonBlock.TableEna);
+            Assert.Equal(12.5f, loaded.BlockSibCalib_0_0.CommonBlock.Pair[2].PointReal);
 
             // A block missing from the file is created with factory values.
-            loaded.BlockKeys = null;
-            Assert.DoesNotContain(loaded.Blocks, b => b.Typ == DeviceBlockBaseTyp.Keys);
+            loaded.BlockKeysMars = null;
+            Assert.DoesNotContain(loaded.Blocks, b => b.Typ == DeviceBlockBaseTyp.KeysMars);
             Assert.True(loaded.CheckBlocksAfterDeserialize());
-            Assert.Equal(new byte[8], loaded.BlockKeys.Keys[3].Buffer);
+            Assert.Equal(new byte[8], loaded.BlockKeysMars.Keys[3].Buffer);
             Assert.Equal(config.Blocks.Count, loaded.Blocks.Count);
 
             // Assigning a block replaces it in Blocks at the same place.
