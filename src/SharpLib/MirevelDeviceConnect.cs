@@ -735,6 +735,47 @@ namespace SharpLib
             return answer;
         }
 
+        /// <summary>
+        /// Чтение журнала bank модуля addr: не больше count записей с записи first (байты каждой
+        /// записи, раскладка - в описании ProtoMsrv); total - всего записей в журнале.
+        /// null - ошибка в LastError.
+        /// </summary>
+        public List<byte[]> JournalRead(int addr, int bank, int first, int count, ref int total)
+        {
+            ByteList data = new ByteList();
+            data.AddByte8((byte)bank);
+            data.AddByte32((uint)first);
+            data.AddByte16((ushort)count);
+            byte[] answer;
+            if (!Exec(addr, DeviceCmd.JournalRead, data.Buffer, _timeoutMs, out answer))
+                return null;
+            List<byte[]> records = new List<byte[]>();
+            int all = 0;
+            if (!Parse(answer, delegate(ByteList list)
+            {
+                all = (int)list.GetByte32();
+                int pos = 4;
+                while (pos < answer.Length)
+                {
+                    byte[] record = list.GetBuffer(list.GetByte16());
+                    records.Add(record);
+                    pos += 2 + record.Length;
+                }
+            }))
+                return null;
+            total = all;
+            return records;
+        }
+
+        /// <summary>
+        /// Очистка журнала bank модуля addr
+        /// </summary>
+        public bool JournalClear(int addr, int bank)
+        {
+            byte[] answer;
+            return Exec(addr, DeviceCmd.JournalClear, new byte[] { (byte)bank }, _timeoutMs, out answer);
+        }
+
         #endregion
 
         #region Обмен

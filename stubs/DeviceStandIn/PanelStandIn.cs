@@ -138,6 +138,29 @@ namespace DeviceStandIn
             }
         }
 
+        /// <summary>
+        /// A journal record in the layout of ProtoMsrv (counter 0 - a record without number,
+        /// gps "" - without coordinates)
+        /// </summary>
+        public void AddJournalRecord(int bank, uint counter, DateTime time, string text, string gps)
+        {
+            ByteList record = new ByteList();
+            record.AddByte32(counter);
+            record.AddByte16((ushort)time.Year);
+            record.AddByte8((byte)time.Month);
+            record.AddByte8((byte)time.Day);
+            record.AddByte8((byte)time.Hour);
+            record.AddByte8((byte)time.Minute);
+            record.AddByte8((byte)time.Second);
+            byte[] textBytes = Encoding.UTF8.GetBytes(text);
+            record.AddByte8((byte)textBytes.Length);
+            record.AddBufferLimited(textBytes, textBytes.Length);
+            byte[] gpsBytes = Encoding.UTF8.GetBytes(gps);
+            record.AddByte8((byte)gpsBytes.Length);
+            record.AddBufferLimited(gpsBytes, gpsBytes.Length);
+            AddJournalRecord(bank, record.Buffer);
+        }
+
         public List<byte[]> GetJournal(int bank)
         {
             lock (_state) return _journal.TryGetValue(bank, out List<byte[]> list) ? new List<byte[]>(list) : new List<byte[]>();
@@ -463,6 +486,7 @@ namespace DeviceStandIn
                 case DeviceCmd.JournalRead:
                     {
                         int bank = data.GetByte8();
+                        CheckJournalBank(bank);
                         int first = (int)data.GetByte32();
                         int count = data.GetByte16();
                         List<byte[]> records = _journal.TryGetValue(bank, out List<byte[]> list) ? list : new List<byte[]>();
@@ -477,10 +501,23 @@ namespace DeviceStandIn
                     }
 
                 case DeviceCmd.JournalClear:
-                    _journal.Remove(data.GetByte8());
-                    return MsrvCommandResult.Ok;
+                    {
+                        int bank = data.GetByte8();
+                        CheckJournalBank(bank);
+                        _journal.Remove(bank);
+                        return MsrvCommandResult.Ok;
+                    }
             }
             return MsrvCommandResult.UnknownCmd;
+        }
+
+        /// <summary>
+        /// Only the journals of the panel's type (MirevelDeviceModelConst.GetJournals) exist
+        /// </summary>
+        private void CheckJournalBank(int bank)
+        {
+            if (!MirevelDeviceModelConst.GetJournals(_typ).Exists(j => j.Bank == bank))
+                throw new StandInError("Журнала с банком " + bank + " нет");
         }
 
         #endregion
