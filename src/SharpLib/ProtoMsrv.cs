@@ -62,7 +62,8 @@ namespace SharpLib
     ///   SibAnalogIn     вход u8                             -> значение float, реальное float
     ///   SibAnalogIn2    группа u8, вход u8                  -> значение float
     ///   KtsVibroTest    мощность u32                        -> -
-    ///   SbinPacket      пакет файла ПО                      -> пакет ответа загрузчика
+    ///   SbinPacket      пакет файла ПО (см. Sbin)           -> результат u8 (SbinResult), номер
+    ///                   пакета u16
     ///   JournalRead     банк u8, первая запись u32, число записей u16 -> всего записей u32,
     ///                   затем записи: длина u16, байты записи
     ///   JournalClear    банк u8                             -> -

@@ -3,8 +3,9 @@
 // path, and over HTTP for the web kind (POST /msrv with "Authorization: Bearer <token>").
 // It keeps what a panel keeps and answers from that state: configuration block bytes by
 // (RS-485 address, block type), diagnostic and service answer bytes by (address, type), time,
-// guard state per section, relays, battery hours, journal records by bank, received firmware
-// packets, the key secret, Bluetooth devices and temperature sensors it "sees", analog inputs.
+// guard state per section, relays, battery hours, journal records by bank, firmware images by
+// module address (taken packet by packet and checked as src/SharpLib/Sbin.cs describes), the
+// key secret, Bluetooth devices and temperature sensors it "sees", analog inputs.
 // It refuses a wrong link password and an HTTP request without the token it was given.
 // Tests start it in-process (new PanelStandIn(...), StartTcp / StartSerial / StartHttp, Stop);
 // `dotnet run --project stubs/DeviceStandIn -- --help` runs it on its own.
@@ -48,7 +49,13 @@ namespace DeviceStandIn
         private readonly Dictionary<int, bool> _relays = new Dictionary<int, bool>();
         private readonly Dictionary<int, uint> _batteryHours = new Dictionary<int, uint>();
         private readonly Dictionary<int, List<byte[]>> _journal = new Dictionary<int, List<byte[]>>();
-        private readonly List<byte[]> _firmwarePackets = new List<byte[]>();
+        private readonly Dictionary<int, byte[]> _firmware = new Dictionary<int, byte[]>();
+        /// <summary>Header of the firmware being received (null - no write in progress)</summary>
+        private SbinHeader _sbinHeader;
+        private int _sbinAddr;
+        private byte[] _sbinImage;
+        private int _sbinReceived;
+        private int _sbinNext;
         private readonly List<(byte[] Mac, string Name)> _bluetooth = new List<(byte[], string)>();
         private readonly List<ulong> _temperatureSensors = new List<ulong>();
         private readonly Dictionary<int, (float Value, float Real)> _analogIn = new Dictionary<int, (float, float)>();
@@ -126,7 +133,8 @@ namespace DeviceStandIn
         public uint KtsVibroPower { get { lock (_state) return _ktsVibroPower; } }
         public byte[] KeysSecret { get { lock (_state) return _keysSecret; } }
 
-        public List<byte[]> GetFirmwarePackets() { lock (_state) return new List<byte[]>(_firmwarePackets); }
+        /// <summary>The firmware image last written to the module at addr (null - none)</summary>
+        public byte[] GetFirmware(int addr) { lock (_state) return _firmware.TryGetValue(addr, out byte[] image) ? (byte[])image.Clone() : null; }
 
         public void AddJournalRecord(int bank, byte[] record)
         {
@@ -455,9 +463,7 @@ namespace DeviceStandIn
                     return MsrvCommandResult.Ok;
 
                 case DeviceCmd.SbinPacket:
-                    // The packet is kept; the answer is one result byte, 0 - accepted
-                    _firmwarePackets.Add(request.Data);
-                    answer = new byte[] { 0 };
+                    answer = SbinPacket(addr, request.Data);
                     return MsrvCommandResult.Ok;
 
                 case DeviceCmd.JournalRead:
@@ -481,6 +487,90 @@ namespace DeviceStandIn
                     return MsrvCommandResult.Ok;
             }
             return MsrvCommandResult.UnknownCmd;
+        }
+
+        /// <summary>
+        /// The loader: takes a firmware packet (layout and checks in Sbin's description) and
+        /// answers its result and number. After the last packet of a good image the module keeps
+        /// it; the panel (address 0) restarts with the image's version, and a new base version
+        /// resets its configuration.
+        /// </summary>
+        private byte[] SbinPacket(int addr, byte[] packet)
+        {
+            if (packet.Length < 4)
+                return SbinAnswer(SbinResult.FormatWrong, 0);
+            ByteList data = new ByteList(packet);
+            ushort num = data.GetByte16();
+            int length = packet.Length - 2;
+            if (ProtoMsrv.Crc16(packet, 0, length) != (packet[length] | (packet[length + 1] << 8)))
+                return SbinAnswer(SbinResult.CrcWrong, num);
+
+            if (num == Sbin.HEADER_PACKET_NUM)
+            {
+                // A header starts the write again
+                _sbinHeader = null;
+                if (packet.Length != 2 + 2 + SbinHeader.SIZE + 2)
+                    return SbinAnswer(SbinResult.FormatWrong, num);
+                byte flags = data.GetByte8();
+                int target = data.GetByte8();
+                SbinHeader header = SbinHeader.FromBytes(packet, 4);
+                if (header == null)
+                    return SbinAnswer(SbinResult.FormatWrong, num);
+                if (target != addr)
+                    return SbinAnswer(SbinResult.AddrWrong, num);
+                if (header.DeviceTyp != _typ)
+                    return SbinAnswer(SbinResult.DeviceWrong, num);
+                if (header.ProcRev != 0 && header.ProcRev != _hwRev)
+                    return SbinAnswer(SbinResult.ProcRevWrong, num);
+                if (header.VerBase != _verBase && (flags & Sbin.FLAG_FORCE_VER_BASE_CHANGE) == 0)
+                    return SbinAnswer(SbinResult.BaseWrong, num);
+                _sbinHeader = header;
+                _sbinAddr = addr;
+                _sbinImage = new byte[header.SoftSize];
+                _sbinReceived = 0;
+                _sbinNext = 0;
+                return SbinAnswer(SbinResult.Ok, num);
+            }
+
+            if (_sbinHeader == null || addr != _sbinAddr || num != _sbinNext)
+                return SbinAnswer(SbinResult.OrderWrong, num);
+            if (packet.Length < 2 + 4 + 1 + 2)
+                return SbinAnswer(SbinResult.FormatWrong, num);
+            uint address = data.GetByte32();
+            byte[] bytes = data.GetBuffer(packet.Length - 8);
+            if (address != _sbinHeader.ImageAddr + (uint)_sbinReceived || _sbinReceived + bytes.Length > _sbinImage.Length)
+                return SbinAnswer(SbinResult.AddrWrong, num);
+            Array.Copy(bytes, 0, _sbinImage, _sbinReceived, bytes.Length);
+            _sbinReceived += bytes.Length;
+            _sbinNext++;
+            if (_sbinReceived < _sbinImage.Length)
+                return SbinAnswer(SbinResult.Ok, num);
+
+            SbinHeader done = _sbinHeader;
+            _sbinHeader = null;
+            if (Sbin.Crc32(_sbinImage, 0, _sbinImage.Length) != done.ImageCrc)
+                return SbinAnswer(SbinResult.ImageCrcWrong, num);
+            _firmware[addr] = _sbinImage;
+            if (addr == 0)
+            {
+                // Restart with the new firmware: every session signs in again
+                _verHi = done.VerHi;
+                _verLo = done.VerLo;
+                _verLit = done.VerLit;
+                if (done.VerBase != _verBase)
+                {
+                    _verBase = done.VerBase;
+                    _blocks.Clear();
+                    _blockParts.Clear();
+                }
+                _boot++;
+            }
+            return SbinAnswer(SbinResult.Ok, num);
+        }
+
+        private static byte[] SbinAnswer(SbinResult result, ushort num)
+        {
+            return new byte[] { (byte)result, (byte)num, (byte)(num >> 8) };
         }
 
         #endregion

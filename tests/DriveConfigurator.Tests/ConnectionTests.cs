@@ -249,8 +249,8 @@ namespace DriveConfigurator.Tests
 
                 Assert.True(device.DiagKtsVibroTest(70));
                 Assert.Equal(70u, panel.KtsVibroPower);
-                Assert.Equal(new byte[] { 0 }, device.WriteSbinPacket(0, new byte[] { 0x55, 1, 2 }));
-                Assert.Equal(new byte[] { 0x55, 1, 2 }, panel.GetFirmwarePackets()[0]);
+                // The loader answers a firmware packet with its result and number
+                Assert.Equal(new byte[] { (byte)SbinResult.FormatWrong, 0, 0 }, device.WriteSbinPacket(0, new byte[] { 0x55, 1, 2 }));
 
                 // Factory reset: default link password, the link is closed
                 Assert.True(device.UnencryptedFactory(), device.LastError.Message);
