@@ -73,19 +73,19 @@ namespace SharpLib
         }
 
         /// <summary>
-        /// Текст между start и end, начиная с позиции pos; pos переходит за end. Пустая строка, если не найдено
+        /// Текст между start и end, начиная с позиции pos; pos переходит за end. null, если не найдено
         /// </summary>
         public static string GetBetween(this string text, string start, string end, ref int pos)
         {
             if (text == null || pos < 0 || pos >= text.Length)
-                return "";
+                return null;
             int s = text.IndexOf(start, pos, StringComparison.Ordinal);
             if (s < 0)
-                return "";
+                return null;
             s += start.Length;
             int e = text.IndexOf(end, s, StringComparison.Ordinal);
             if (e < 0)
-                return "";
+                return null;
             pos = e + end.Length;
             return text.Substring(s, e - s);
         }

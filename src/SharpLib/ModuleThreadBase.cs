@@ -47,9 +47,13 @@ namespace SharpLib
             get { return _eventInterruptThread; }
         }
 
+        /// <summary>
+        /// Поток работает, и его не просили остановиться (рабочие циклы окон выходят, когда
+        /// IsRun становится false)
+        /// </summary>
         public bool IsRun
         {
-            get { return _thread != null && _thread.IsAlive; }
+            get { return _thread != null && _thread.IsAlive && !_eventInterruptThread.WaitOne(0); }
         }
 
         public bool IsStop
