@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.IO.Ports;
 using System.Threading;
 
@@ -18,7 +19,8 @@ namespace SharpLib
 
         /// <summary>
         /// COM порты, на которых устройство отвечает на опрос (ProtoMsrv, Ping), и порты, уже
-        /// открытые каналами программы (их нельзя открыть для опроса повторно)
+        /// открытые каналами программы (их нельзя открыть для опроса повторно). Кроме портов
+        /// системы опрашиваются порты настройки ProgramConfig.UsbExtraPorts.
         /// </summary>
         public static List<string> GetListMirevelUsb()
         {
@@ -33,7 +35,17 @@ namespace SharpLib
                 names = new string[0];
             }
             Array.Sort(names, StringComparer.Ordinal);
-            foreach (string name in names)
+            List<string> ports = new List<string>(names);
+            if (Program.Config.UsbExtraPorts != null)
+            {
+                foreach (string name in Program.Config.UsbExtraPorts)
+                {
+                    // Путь к устройству (/dev/ttyACM0 или ссылка на него) исчезает вместе с устройством
+                    if (!string.IsNullOrEmpty(name) && (!Path.IsPathRooted(name) || File.Exists(name)))
+                        ports.Add(name);
+                }
+            }
+            foreach (string name in ports)
             {
                 if (list.Contains(name))
                     continue;

@@ -19,6 +19,9 @@ namespace SharpLib
         private string _tcpPort = "";
         private byte _pppAuth = 0;
         private string _newsEnable = "Да";
+        private string _newsUrl = "http://news.example/updates/";
+        private UsbAuthType _usbAuthType = UsbAuthType.EncryptedThenUnencrypted;
+        private string[] _usbExtraPorts = new string[0];
         private string _helpAreaDisable = "Нет";
         private string _wiaHost = "";
         private string _wiaToken = "";
@@ -111,6 +114,34 @@ namespace SharpLib
         {
             get { return _newsEnable; }
             set { _newsEnable = value; }
+        }
+
+        /// <summary>
+        /// Страница обновлений, из которой окно новостей берет новости устройств
+        /// </summary>
+        public string NewsUrl
+        {
+            get { return _newsUrl; }
+            set { _newsUrl = value; }
+        }
+
+        /// <summary>
+        /// Вход в устройства, найденные на USB (MirevelDeviceManagerUsb)
+        /// </summary>
+        public UsbAuthType UsbAuthType
+        {
+            get { return _usbAuthType; }
+            set { _usbAuthType = value; }
+        }
+
+        /// <summary>
+        /// Порты, которых нет в списке портов системы, опрашиваемые при поиске устройств на USB:
+        /// путь к устройству опрашивается, пока он существует, имя порта (COM5) - всегда
+        /// </summary>
+        public string[] UsbExtraPorts
+        {
+            get { return _usbExtraPorts; }
+            set { _usbExtraPorts = value; }
         }
 
         public string HelpAreaDisable
