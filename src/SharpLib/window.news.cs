@@ -14,7 +14,7 @@ namespace SharpLib
     {
         #region Public members
 
-        private const string NPP_MIREVEL_UPDATES = "http://news.example/updates/";
+        private static string NPP_MIREVEL_UPDATES { get { return Program.Config.NewsUrl; } }
 
         public const double RENEW_PERIOD_START = 60000;
         public const double RENEW_PERIOD_REGULAR = 1000 * 60 * 60 * 24; // One day
