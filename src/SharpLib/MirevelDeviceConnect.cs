@@ -13,8 +13,12 @@ namespace SharpLib
     /// означает, что устройство не отвечает (см. DisconnectIfNotResponding).
     ///
     /// Виды подключения (конструкторы): USB (виртуальный COM порт), RS-232, DATA модем (ChannelModem
-    /// поверх COM порта), TCP, web (Wia: те же кадры через HTTP с токеном, без пароля связи) и
-    /// XMODEM через RS-232 для загрузчика (только WriteSbinPacket, без протокола).
+    /// поверх COM порта), TCP, web (Wia: те же кадры через HTTP с токеном, без пароля связи),
+    /// XMODEM через RS-232 для загрузчика (только WriteSbinPacket, без протокола) и сервер: свой
+    /// протокол сервера по TCP (PcnDrive, ProtoMjgs) или модуль связи производителя сервера
+    /// (Pcn, ProtoMscLib). Соединение с сервером - вход на сервер по имени и паролю; кадры
+    /// устройства идут прибору, заданному PcnApplySameTypSerial (или Connect), в прибор входит
+    /// сам сервер.
     /// Lock/IsLocked - монитор общего соединения, который берут вызывающие (см.
     /// MirevelDeviceModel.GetDeviceConnect).
     /// </summary>
@@ -32,6 +36,8 @@ namespace SharpLib
         private const int TIMEOUT_SBIN_MS = 10000;
         /// <summary>Ожидание ответа на завершение сеанса</summary>
         private const int TIMEOUT_SIGN_OUT_MS = 500;
+        /// <summary>Ожидание ответа прибора через сервер</summary>
+        private const int TIMEOUT_PCN_MS = 15000;
 
         public const int BLUETOOTH_SEARCH_COUNT = 5;
         public const int TEMPERATURE_SENSORS_COUNT = 8;
@@ -112,12 +118,40 @@ namespace SharpLib
             _isXmodem = true;
         }
 
+        /// <summary>
+        /// Сервер (PcnDrive): протокол сервера ProtoMjgs по TCP, вход по имени и паролю
+        /// пользователя сервера; isSibir - вход программой Sibir
+        /// </summary>
+        public MirevelDeviceConnect(bool isSibir, string pcnAddr, int pcnPort, string pcnUser, string pcnPass)
+            : this(DeviceConnectTyp.PcnDrive, null, new ProtoMjgs(new ChannelTcp(pcnAddr, pcnPort), pcnUser, pcnPass, isSibir), "PCN " + pcnAddr + ":" + pcnPort, "", MirevelDeviceTyp.Unknow, 0, TIMEOUT_PCN_MS)
+        {
+        }
+
+        /// <summary>
+        /// Сервер через модуль связи (Pcn): MS_ServerClientLib*.dll по пути dllPath, вид клиента
+        /// cliTyp передается модулю; isSibir модулю не нужен
+        /// </summary>
+        public MirevelDeviceConnect(bool isSibir, string pcnAddr, int pcnPort, string pcnUser, string pcnPass, string dllPath, int cliTyp)
+            : this(DeviceConnectTyp.Pcn, null, new ProtoMscLib(dllPath, pcnAddr, pcnPort, pcnUser, pcnPass, cliTyp), "PCN " + pcnAddr + ":" + pcnPort, "", MirevelDeviceTyp.Unknow, 0, TIMEOUT_PCN_MS)
+        {
+        }
+
         private MirevelDeviceConnect(DeviceConnectTyp connectTyp, LinkBase channel, string linkPass, MirevelDeviceTyp typ, uint serial, int timeoutMs)
-            : base(ModuleTyp.DeviceConnect, "DEV " + channel.LinkName)
+            : this(connectTyp, channel, new ProtoMsrv(channel), "DEV " + channel.LinkName, linkPass, typ, serial, timeoutMs)
+        {
+        }
+
+        /// <summary>
+        /// channel null - канал протокола сервера (ProtoMjgs.Channel) или его нет (модуль связи)
+        /// </summary>
+        private MirevelDeviceConnect(DeviceConnectTyp connectTyp, LinkBase channel, ProtoBase prot, string name, string linkPass, MirevelDeviceTyp typ, uint serial, int timeoutMs)
+            : base(ModuleTyp.DeviceConnect, name)
         {
             _connectTyp = connectTyp;
             _channel = channel;
-            _prot = new ProtoMsrv(channel);
+            if (_channel == null && prot is ProtoMjgs)
+                _channel = ((ProtoMjgs)prot).Channel;
+            _prot = prot;
             _version = null;
             _linkPass = linkPass ?? "";
             _typ = typ;
@@ -221,6 +255,8 @@ namespace SharpLib
                 _typ = typ;
             if (serial != 0)
                 _serial = serial;
+            if (IsPcn)
+                return PcnConnect(eventInterrupt);
             _channel.EventInterrupt = eventInterrupt;
             _prot.EventInterrupt = eventInterrupt;
 
@@ -263,6 +299,11 @@ namespace SharpLib
         /// </summary>
         public void Disconnect(bool isAbort)
         {
+            if (IsPcn)
+            {
+                PcnDisconnect(isAbort);
+                return;
+            }
             if (_isConnected && !isAbort && !_isXmodem && _connectTyp != DeviceConnectTyp.Wia)
             {
                 byte[] answer;
@@ -320,6 +361,80 @@ namespace SharpLib
         {
             _typ = typ;
             _serial = serial;
+            PcnApplySerial();
+        }
+
+        /// <summary>
+        /// Соединение с сервером (PcnDrive или Pcn)
+        /// </summary>
+        private bool IsPcn
+        {
+            get { return _connectTyp == DeviceConnectTyp.PcnDrive || _connectTyp == DeviceConnectTyp.Pcn; }
+        }
+
+        /// <summary>
+        /// Вход на сервер: по своему протоколу (открыть TCP канал, Hello и Login) или модулем связи
+        /// </summary>
+        private bool PcnConnect(ManualResetEvent eventInterrupt)
+        {
+            _prot.EventInterrupt = eventInterrupt;
+            ProtoMscLib msc = _prot as ProtoMscLib;
+            if (msc != null)
+            {
+                if (!msc.MscConnect())
+                {
+                    LastError = msc.LastError;
+                    return false;
+                }
+            }
+            else
+            {
+                _channel.EventInterrupt = eventInterrupt;
+                if (!_channel.Open())
+                {
+                    LastError = new ModuleError(ModuleErrorCode.Timeout, _channel.LastError.Message);
+                    return false;
+                }
+                if (!((ProtoMjgs)_prot).Login())
+                {
+                    LastError = _prot.LastError;
+                    _channel.Close();
+                    return false;
+                }
+            }
+            PcnApplySerial();
+            _isConnected = true;
+            LastError = new ModuleError(ModuleErrorCode.None, "");
+            trace_NOTIFY("Подключено " + _connectTyp.ToText() + " " + ModuleName);
+            return true;
+        }
+
+        private void PcnDisconnect(bool isAbort)
+        {
+            ProtoMscLib msc = _prot as ProtoMscLib;
+            if (msc != null)
+            {
+                if (_isConnected)
+                    msc.MscDisconnect();
+            }
+            else
+            {
+                if (_isConnected && !isAbort)
+                    ((ProtoMjgs)_prot).Logout(TIMEOUT_SIGN_OUT_MS);
+                _channel.Close();
+            }
+            _isConnected = false;
+        }
+
+        /// <summary>
+        /// Кадры устройства - прибору с серийным номером _serial
+        /// </summary>
+        private void PcnApplySerial()
+        {
+            if (_prot is ProtoMjgs)
+                ((ProtoMjgs)_prot).DeviceSerial = _serial;
+            else if (_prot is ProtoMscLib)
+                ((ProtoMscLib)_prot).DeviceSerial = _serial;
         }
 
         private bool SignInVersion(bool encrypted)
@@ -580,13 +695,16 @@ namespace SharpLib
         }
 
         /// <summary>
-        /// Перезагрузка устройства; после ответа соединение закрывается
+        /// Перезагрузка устройства; после ответа соединение закрывается (соединение с сервером
+        /// остается: в перезагруженный прибор снова входит сервер)
         /// </summary>
         public bool RemoteRestart()
         {
             byte[] answer;
             if (!Exec(0, DeviceCmd.Restart, null, _timeoutMs, out answer))
                 return false;
+            if (IsPcn)
+                return true;
             _isConnected = false;
             _channel.Close();
             return true;
