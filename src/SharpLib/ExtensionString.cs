@@ -100,6 +100,14 @@ namespace SharpLib
             return text.Split(new string[] { separator }, StringSplitOptions.None);
         }
 
+        /// <summary>
+        /// Текст задан: не null и не из одних пробелов
+        /// </summary>
+        public static bool IsValid(this string text)
+        {
+            return !string.IsNullOrWhiteSpace(text);
+        }
+
         private static string Prepare(string text, int radix)
         {
             string value = text.Trim();
