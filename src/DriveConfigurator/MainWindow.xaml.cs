@@ -1,31 +1,98 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
 using SharpLib;
 
 namespace DriveConfigurator
 {
     /// <summary>
-    /// Главное окно: главное меню и рабочая область
+    /// Главное окно: главное меню, дерево устройств и рабочая область.
+    /// Окно создает менеджер устройств, загружает файлы устройств при старте и сохраняет текущее
+    /// устройство при смене выбора (MirevelDeviceManager.Current) и при выходе.
     /// </summary>
     public partial class MainWindow : Window
     {
+        private MirevelDeviceManager _manager;
+        private MirevelDeviceManagerPcn _managerPcn;
+        private MirevelDeviceManagerUsb _managerUsb;
+        private MirevelNewsManager _newsManager;
+        private DeviceTreeContextMenu _treeMenu;
+
         public MainWindow()
         {
             InitializeComponent();
             Program.CurrentWindow = this;
 
             PART_mainMenu.Init(new MainMenuHandler(OnMainMenu));
+
+            _manager = new MirevelDeviceManager();
+            _manager.LoadAll();
+            UpdateConnectTyp();
+
+            _treeMenu = new DeviceTreeContextMenu();
+            _treeMenu.Callback = OnTreeMenu;
+            PART_deviceTree.Build(_manager.Models, null);
+
+            _managerPcn = new MirevelDeviceManagerPcn(false);
+            _managerPcn.Callback += OnManagerPcn;
+
+            _managerUsb = new MirevelDeviceManagerUsb(Program.Config.UsbAuthType);
+            _managerUsb.Callback += OnManagerUsb;
+
+            _newsManager = new MirevelNewsManager(GetDeviceTypes());
+
+            InitCommands();
         }
 
-        /// <summary>
-        /// Операции главного меню
-        /// </summary>
+        #region Команды и клавиши
+
+        private void InitCommands()
+        {
+            AddCommand(MainWindowCustomCommands.DoItemNew, new KeyGesture(Key.N, ModifierKeys.Control), delegate { AddDevice(); });
+            AddCommand(MainWindowCustomCommands.DoReadConf, new KeyGesture(Key.F5), delegate { DoTreeOperation(DeviceTreeMenuOperation.ReadBase); });
+            AddCommand(MainWindowCustomCommands.DoWriteConf, new KeyGesture(Key.F2), delegate { DoTreeOperation(DeviceTreeMenuOperation.WriteBase); });
+            AddCommand(MainWindowCustomCommands.DoLoadTemplate, new KeyGesture(Key.F6), delegate { DoTreeOperation(DeviceTreeMenuOperation.ReadTemplate); });
+            AddCommand(MainWindowCustomCommands.DoSearchDevs, new KeyGesture(Key.F, ModifierKeys.Control), delegate { SearchDevices(); });
+            AddCommand(MainWindowCustomCommands.DoSearchKeys, new KeyGesture(Key.K, ModifierKeys.Control), delegate { SearchKeys(); });
+            AddCommand(DeviceTreeCustomCommands.DoItemDel, new KeyGesture(Key.Delete), delegate { DoTreeOperation(DeviceTreeMenuOperation.Delete); });
+            AddCommand(DeviceTreeCustomCommands.DoItemSel, null, delegate(object sender, ExecutedRoutedEventArgs e) { SelectDevice(e.Parameter as MirevelDeviceModel); });
+        }
+
+        private void AddCommand(RoutedCommand command, KeyGesture gesture, ExecutedRoutedEventHandler handler)
+        {
+            CommandBindings.Add(new CommandBinding(command, handler));
+            if (gesture != null)
+                InputBindings.Add(new KeyBinding(command, gesture));
+        }
+
+        #endregion
+
+        #region Главное меню
+
         private void OnMainMenu(MainMenuOperation operation)
         {
             switch (operation)
             {
+                case MainMenuOperation.AddNew:
+                    AddDevice();
+                    break;
+                case MainMenuOperation.ConnectPcn:
+                    ConnectPcn();
+                    break;
+                case MainMenuOperation.DisconnectPcn:
+                    DisconnectPcn();
+                    break;
+                case MainMenuOperation.SearchDev:
+                    SearchDevices();
+                    break;
+                case MainMenuOperation.SearchKey:
+                    SearchKeys();
+                    break;
                 case MainMenuOperation.Config:
                     ShowConfig();
                     break;
@@ -39,12 +106,19 @@ namespace DriveConfigurator
         }
 
         /// <summary>
-        /// Окно настроек; настройки сохраняет само окно при закрытии
+        /// Окно настроек; настройки сохраняет само окно при закрытии, затем они передаются моделям
         /// </summary>
         private void ShowConfig()
         {
             WindowConfig window = new WindowConfig();
             window.ShowDialog();
+            UpdateConnectTyp();
+
+            if (window.NewsShowNow)
+            {
+                MirevelDeviceModel model = _manager.Current;
+                ShowNews(model != null ? model.Typ : MirevelDeviceTyp.Unknow);
+            }
         }
 
         private void ShowAbout()
@@ -53,8 +127,374 @@ namespace DriveConfigurator
             WindowMessageBox.ShowInformation("Конфигуратор панелей охраны и телеметрии\nВерсия " + version);
         }
 
+        /// <summary>
+        /// Параметры подключения из настроек программы - во все модели
+        /// </summary>
+        private void UpdateConnectTyp()
+        {
+            ProgramConfig config = Program.Config;
+            _manager.UpdateConnectTyp(config.ConnectTypStr, config.Rs232Port, config.Rs232BaudRate, config.ModemPort,
+                config.ModemBaudRate, config.ModemInitString, config.TcpAddress, config.TcpPort, config.WiaHost, config.WiaToken);
+        }
+
+        #endregion
+
+        #region Устройства
+
+        /// <summary>
+        /// Добавить устройство: тип, номер и шаблон настроек из окна добавления
+        /// </summary>
+        private void AddDevice()
+        {
+            WindowAddPart window = new WindowAddPart(DeviceTreeItemTyp.Sti, MirevelDeviceTyp.Unknow);
+            if (window.ShowDialog() != true)
+                return;
+
+            MirevelDeviceModel model = _manager.Add(window.SelectedDevice, window.Serial, false, true);
+            if (model == null)
+                return;
+            if (window.SelectedTemplate != null)
+                model.ApplyTemplate(window.SelectedTemplate, DeviceTreeItemTyp.Sti);
+            model.Save();
+
+            RebuildNews();
+            SelectDevice(model);
+        }
+
+        private void DeleteDevice(MirevelDeviceModel model)
+        {
+            if (WindowMessageBox.ShowQuestion("Удалить устройство " + model.Desc + ", S/N " + model.Serial + "?") != MessageBoxResult.Yes)
+                return;
+            if (_manager.Current == model)
+                _manager.Current = null;
+            _manager.Delete(model.Serial);
+            RebuildTree();
+        }
+
+        /// <summary>
+        /// Выбрать устройство: оно становится текущим (прежнее при этом сохраняется)
+        /// </summary>
+        private void SelectDevice(MirevelDeviceModel model)
+        {
+            _manager.Current = model;
+            RebuildTree();
+        }
+
+        private void RebuildTree()
+        {
+            PART_deviceTree.Build(_manager.Models, _manager.Current);
+        }
+
+        private void SearchDevices()
+        {
+            WindowSearchDevsInConf window = new WindowSearchDevsInConf(_manager);
+            if (window.ShowDialog() == true && window.SelectedDev != null)
+                SelectDevice(_manager.Search(window.SelectedDev.Sn));
+        }
+
+        private void SearchKeys()
+        {
+            WindowSearchKeysInConf window = new WindowSearchKeysInConf(_manager);
+            if (window.ShowDialog() == true && window.SelectedKey != null)
+                SelectDevice(_manager.Search(window.SelectedKey.Serial));
+        }
+
+        private List<MirevelDeviceTyp> GetDeviceTypes()
+        {
+            List<MirevelDeviceTyp> types = new List<MirevelDeviceTyp>();
+            foreach (MirevelDeviceModel model in _manager.Models)
+            {
+                if (!types.Contains(model.Typ))
+                    types.Add(model.Typ);
+            }
+            return types;
+        }
+
+        #endregion
+
+        #region Дерево устройств
+
+        private void PART_deviceTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            DeviceTreeItem item = PART_deviceTree.SelectedDeviceItem;
+            if (item == null)
+                return;
+            _manager.Current = item.Model;
+        }
+
+        /// <summary>
+        /// Правая кнопка: выбрать узел под курсором и открыть меню для него
+        /// </summary>
+        private void PART_deviceTree_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            DependencyObject source = e.OriginalSource as DependencyObject;
+            while (source != null && !(source is TreeViewItemEx))
+                source = VisualTreeHelper.GetParent(source);
+
+            TreeViewItemEx node = source as TreeViewItemEx;
+            if (node != null)
+                node.IsSelected = true;
+            _treeMenu.ShowMenu(node != null ? node.Tag as DeviceTreeItem : null);
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Операция меню для выбранного узла дерева (горячие клавиши)
+        /// </summary>
+        private void DoTreeOperation(DeviceTreeMenuOperation oper)
+        {
+            DeviceTreeItem item = PART_deviceTree.SelectedDeviceItem;
+            if (item == null)
+            {
+                if (oper == DeviceTreeMenuOperation.AddDevice)
+                    AddDevice();
+                return;
+            }
+            if (oper == DeviceTreeMenuOperation.ReadTemplate)
+                oper = item.Typ == DeviceTreeItemTyp.Module ? DeviceTreeMenuOperation.ReadTemplateModule : DeviceTreeMenuOperation.ReadTemplateSti;
+            OnTreeMenu(oper, item);
+        }
+
+        /// <summary>
+        /// Операции контекстного меню дерева
+        /// </summary>
+        private void OnTreeMenu(DeviceTreeMenuOperation oper, DeviceTreeItem item)
+        {
+            if (oper == DeviceTreeMenuOperation.AddDevice)
+            {
+                AddDevice();
+                return;
+            }
+            if (item == null)
+                return;
+
+            MirevelDeviceModel model = item.Model;
+            DeviceTreeItemModule module = item as DeviceTreeItemModule;
+            MirevelDeviceModel moduleModel = module != null ? model.GetModelByModule(module.Adr) : null;
+
+            switch (oper)
+            {
+                case DeviceTreeMenuOperation.RefreshPcnState:
+                    _managerPcn.IsRefreshPcnState = true;
+                    break;
+                case DeviceTreeMenuOperation.ReadBase:
+                case DeviceTreeMenuOperation.WriteBase:
+                    WriteReadBase(model, oper == DeviceTreeMenuOperation.ReadBase ? DeviceBaseOperation.Read : DeviceBaseOperation.Write, module != null ? module.Adr : -1);
+                    break;
+                case DeviceTreeMenuOperation.Command:
+                case DeviceTreeMenuOperation.CommandSti:
+                case DeviceTreeMenuOperation.CommandModule:
+                case DeviceTreeMenuOperation.CommandIfaces:
+                    new WindowWriteReadCommand(model, item.Typ, module != null ? module.Adr : 0).ShowDialog();
+                    model.Save();
+                    break;
+                case DeviceTreeMenuOperation.ReadTemplate:
+                case DeviceTreeMenuOperation.ReadTemplateSti:
+                    new WindowTemplates(model, TemplatesBaseOperation.Load, DeviceTreeItemTyp.Sti).ShowDialog();
+                    model.Save();
+                    break;
+                case DeviceTreeMenuOperation.ReadTemplateModule:
+                    if (moduleModel != null)
+                    {
+                        new WindowTemplates(moduleModel, TemplatesBaseOperation.Load, DeviceTreeItemTyp.Module).ShowDialog();
+                        model.Save();
+                    }
+                    break;
+                case DeviceTreeMenuOperation.WriteTemplate:
+                case DeviceTreeMenuOperation.WriteTemplateSti:
+                    new WindowTemplates(model, TemplatesBaseOperation.Save, DeviceTreeItemTyp.Sti).ShowDialog();
+                    break;
+                case DeviceTreeMenuOperation.WriteTemplateModule:
+                    if (moduleModel != null)
+                        new WindowTemplates(moduleModel, TemplatesBaseOperation.Save, DeviceTreeItemTyp.Module).ShowDialog();
+                    break;
+                case DeviceTreeMenuOperation.PropView:
+                    new WindowParameters(model).ShowDialog();
+                    model.Save();
+                    break;
+                case DeviceTreeMenuOperation.WriteSoft:
+                    new WindowWriteSbin(model, 0, "").ShowDialog();
+                    break;
+                case DeviceTreeMenuOperation.Restart:
+                    WriteReadBase(model, DeviceBaseOperation.Restart, -1);
+                    break;
+                case DeviceTreeMenuOperation.Factory:
+                    WriteReadBase(model, DeviceBaseOperation.Factory, -1);
+                    break;
+                case DeviceTreeMenuOperation.Delete:
+                    DeleteDevice(model);
+                    return;
+            }
+            RebuildTree();
+        }
+
+        /// <summary>
+        /// Обмен с устройством через окно чтения/записи; модуль - только блоки его адреса
+        /// </summary>
+        private void WriteReadBase(MirevelDeviceModel model, DeviceBaseOperation oper, int moduleAdr)
+        {
+            WindowWriteReadBase window = new WindowWriteReadBase(oper, model);
+            window.IsSmartIO = (Program.Config.SmartIO == 1);
+            if (moduleAdr >= 0)
+                window.RWBasePkp = moduleAdr;
+            window.ShowDialog();
+            model.Save();
+        }
+
+        #endregion
+
+        #region Сервер
+
+        private void ConnectPcn()
+        {
+            WindowConnectServer window = new WindowConnectServer();
+            foreach (PcnConnect item in Program.Config.PcnConnects)
+                window.PcnConnectColl.Add(item);
+            window.PcnConnectSel = Math.Min(Program.Config.PcnConnectSel, Math.Max(0, window.PcnConnectColl.Count - 1));
+            if (window.ShowDialog() != true)
+                return;
+
+            string dllPath = window.DllPath ?? "";
+            if (!_managerPcn.DoPcnConnect(window.Addr, window.Port.ToIntEx(10), window.User, window.Pass, ref dllPath, dllPath != "", 0))
+            {
+                WindowMessageBox.ShowError(_managerPcn.ConnectError);
+                return;
+            }
+
+            PcnConnect selected = window.PcnConnectColl[window.PcnConnectSel];
+            selected.Addr = window.Addr;
+            selected.Port = window.Port;
+            selected.User = window.User;
+            selected.DllPath = dllPath;
+            Program.Config.PcnConnects = new List<PcnConnect>(window.PcnConnectColl);
+            Program.Config.PcnConnectSel = window.PcnConnectSel;
+            Program.SaveConfig();
+
+            _manager.UpdatePcnConnected(true);
+            PART_mainMenu.ConnectPcnItem.IsEnabled = false;
+            PART_mainMenu.DisconnectPcnItem.IsEnabled = true;
+            PART_textStatus.Text = _managerPcn.ConnectOk;
+        }
+
+        private void DisconnectPcn()
+        {
+            _managerPcn.DoPcnDisconnect();
+            _manager.UpdatePcnConnected(false);
+            PART_mainMenu.ConnectPcnItem.IsEnabled = true;
+            PART_mainMenu.DisconnectPcnItem.IsEnabled = false;
+            PART_textStatus.Text = "";
+        }
+
+        /// <summary>
+        /// Состояние устройства на сервере: подключение сервера - модели с этим номером, иначе в список ожидающих
+        /// </summary>
+        private void OnManagerPcn(object sender, MirevelOnline online, object data, uint serial)
+        {
+            MirevelDeviceConnect connect = online == MirevelOnline.Offline ? null : data as MirevelDeviceConnect;
+            MirevelDeviceModel model = _manager.Search(serial);
+            if (model != null)
+            {
+                model.AttachedConnectPcn = connect;
+                model.OnlinePcn = online;
+            }
+            else
+            {
+                foreach (MirevelDeviceNotInList waiting in _manager.ConnectNotInListPcn)
+                {
+                    if (waiting.Serial == serial)
+                    {
+                        _manager.ConnectNotInListPcn.Remove(waiting);
+                        break;
+                    }
+                }
+                if (connect != null)
+                    _manager.ConnectNotInListPcn.Add(new MirevelDeviceNotInList(connect, serial, online));
+            }
+            RebuildTree();
+        }
+
+        #endregion
+
+        #region USB
+
+        /// <summary>
+        /// Устройство на USB: подключение - модели с этим номером, иначе в список ожидающих; отключение - снять
+        /// </summary>
+        private void OnManagerUsb(object sender, bool isCreate, object data, UsbAuthType authMethod)
+        {
+            MirevelDeviceConnect connect = data as MirevelDeviceConnect;
+            if (connect == null)
+                return;
+
+            if (isCreate)
+            {
+                uint serial = connect.Version.Serial;
+                MirevelDeviceModel model = _manager.Search(serial);
+                if (model != null)
+                {
+                    model.AttachedConnectUsb = connect;
+                    model.OnlineUsb = MirevelOnline.Usb;
+                }
+                else
+                {
+                    _manager.ConnectNotInListUsb.Add(new MirevelDeviceNotInList(connect, serial, MirevelOnline.Usb));
+                }
+            }
+            else
+            {
+                foreach (MirevelDeviceModel model in _manager.Models)
+                {
+                    if (model.AttachedConnectUsb == connect)
+                    {
+                        model.AttachedConnectUsb = null;
+                        model.OnlineUsb = MirevelOnline.Offline;
+                    }
+                }
+                foreach (MirevelDeviceNotInList waiting in _manager.ConnectNotInListUsb)
+                {
+                    if (waiting.Connect == connect)
+                    {
+                        _manager.ConnectNotInListUsb.Remove(waiting);
+                        break;
+                    }
+                }
+            }
+            RebuildTree();
+        }
+
+        #endregion
+
+        #region Новости
+
+        /// <summary>
+        /// Новости для типов настроенных устройств пересчитываются при добавлении устройства
+        /// </summary>
+        private void RebuildNews()
+        {
+            _newsManager.SaveAll();
+            _newsManager = new MirevelNewsManager(GetDeviceTypes());
+        }
+
+        /// <summary>
+        /// Окно новостей для типа устройства: страница обновлений читается при открытии окна
+        /// </summary>
+        private void ShowNews(MirevelDeviceTyp typ)
+        {
+            WindowNews window = new WindowNews(_newsManager, typ);
+            window.StartThread();
+            window.ShowDialog();
+            window.StopThread();
+            _newsManager.SaveAll();
+        }
+
+        #endregion
+
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            _manager.Save();
+            _managerUsb.StopThread();
+            _managerPcn.DoPcnDisconnect();
+            _newsManager.SaveAll();
             Program.SaveConfig();
         }
     }

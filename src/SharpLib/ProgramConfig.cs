@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace SharpLib
 {
@@ -30,6 +31,8 @@ namespace SharpLib
         private string _addPartTemplateName = "";
         private bool _addPartTemplateIsApply = false;
         private bool _isWriteReadBaseExpanded = false;
+        private List<PcnConnect> _pcnConnects = new List<PcnConnect>();
+        private int _pcnConnectSel = 0;
         private PrefWindowConfig _prefConfig = new PrefWindowConfig();
         private PrefWindow _prefWriteReadBase = new PrefWindow();
         private PrefWindow _prefProviders = new PrefWindow();
@@ -193,6 +196,21 @@ namespace SharpLib
         {
             get { return _isWriteReadBaseExpanded; }
             set { _isWriteReadBaseExpanded = value; }
+        }
+
+        /// <summary>
+        /// Сохраненные соединения с сервером (окно подключения к серверу) и выбранное из них
+        /// </summary>
+        public List<PcnConnect> PcnConnects
+        {
+            get { return _pcnConnects; }
+            set { _pcnConnects = value; }
+        }
+
+        public int PcnConnectSel
+        {
+            get { return _pcnConnectSel; }
+            set { _pcnConnectSel = value; }
         }
 
         public PrefWindowConfig PrefConfig

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -79,8 +80,12 @@ namespace DriveConfigurator.Tests
                 Program.Config.UsbExtraPorts = new string[] { idle.ProgramEnd, pair.ProgramEnd };
                 panel.StartSerial(pair.PanelEnd);
 
-                Assert.Contains(pair.ProgramEnd, Hardware.GetListMirevelUsb());
-                Assert.DoesNotContain(idle.ProgramEnd, Hardware.GetListMirevelUsb());
+                // The manager searches again and again; the stand-in may need a moment to start reading
+                List<string> found = Hardware.GetListMirevelUsb();
+                for (int i = 0; i < 20 && !found.Contains(pair.ProgramEnd); i++)
+                    found = Hardware.GetListMirevelUsb();
+                Assert.Contains(pair.ProgramEnd, found);
+                Assert.DoesNotContain(idle.ProgramEnd, found);
 
                 // The connection the manager makes for a new port
                 MirevelDeviceConnect dev = new MirevelDeviceConnect(pair.ProgramEnd, "11111", MirevelDeviceTyp.Unknow, 0);
