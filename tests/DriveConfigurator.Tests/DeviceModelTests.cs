@@ -26,7 +26,7 @@ namespace DriveConfigurator.Tests
         private const string KEY = "A200000001B81C02";
 
         // The manager without its constructor (see above), with the collections that it makes
-        private static MirevelDeviceManager NewManager()
+        internal static MirevelDeviceManager NewManager()
         {
             MirevelDeviceManager mgr = (MirevelDeviceManager)RuntimeHelpers.GetUninitializedObject(typeof(MirevelDeviceManager));
             mgr.Models = new SortableObservableCollection<MirevelDeviceModel>();
@@ -38,7 +38,7 @@ namespace DriveConfigurator.Tests
         }
 
         // A new device as MirevelDeviceManager.Add makes it (without its modules)
-        private static MirevelDeviceModel NewDevice(uint serial)
+        internal static MirevelDeviceModel NewDevice(uint serial)
         {
             MirevelDeviceModel model = new MirevelDeviceModel(TYP, serial);
             model.TreeStructure = new DeviceTreeStructure();
@@ -47,7 +47,7 @@ namespace DriveConfigurator.Tests
         }
 
         // The device file as MirevelDeviceModel.Save writes it
-        private static void SaveDeviceFile(MirevelDeviceModel model)
+        internal static void SaveDeviceFile(MirevelDeviceModel model)
         {
             Directory.CreateDirectory(Program.DirName + "\\devices");
             Assert.True(Xmler.SaveSerialize(model.GetDeviceFileName(), model));
