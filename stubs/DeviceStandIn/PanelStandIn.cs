@@ -3,9 +3,11 @@
 // path, and over HTTP for the web kind (POST /msrv with "Authorization: Bearer <token>").
 // It keeps what a panel keeps and answers from that state: configuration block bytes by
 // (RS-485 address, block type), diagnostic and service answer bytes by (address, type), time,
-// guard state per section, relays, battery hours, journal records by bank, firmware images by
-// module address (taken packet by packet and checked as src/SharpLib/Sbin.cs describes), the
-// key secret, Bluetooth devices and temperature sensors it "sees", analog inputs.
+// guard state per section, relays, loop states, battery hours, journal records by bank, firmware
+// images by module address (taken packet by packet and checked as src/SharpLib/Sbin.cs
+// describes), the key secret, Touch Memory keys touched on a reader, Bluetooth devices and
+// temperature sensors it "sees", analog inputs. The diagnostics that show its own state (guard,
+// loops, outputs, clock, reader) are made from that state (PanelStandIn.Diag.cs).
 // It refuses a wrong link password and an HTTP request without the token it was given.
 // Tests start it in-process (new PanelStandIn(...), StartTcp / StartSerial / StartHttp, Stop);
 // `dotnet run --project stubs/DeviceStandIn -- --help` runs it on its own.
@@ -106,7 +108,10 @@ namespace DeviceStandIn
 
         public void SetBlock(int addr, DeviceBlockBaseTyp typ, byte[] bytes) { lock (_state) _blocks[(addr, (int)typ)] = (byte[])bytes.Clone(); }
 
-        /// <summary>Bytes of a diagnostic block (code MirevelDiagBlockTyp) the panel reports</summary>
+        /// <summary>
+        /// Bytes of a diagnostic block (code MirevelDiagBlockTyp) the panel reports; the panel puts
+        /// its own state over them where it keeps one (PanelStandIn.Diag.cs)
+        /// </summary>
         public void SetDiag(int addr, byte typ, byte[] bytes) { lock (_state) _diag[(addr, typ)] = (byte[])bytes.Clone(); }
 
         /// <summary>Answer bytes of a service request (code MirevelServiceBlockTyp)</summary>
@@ -333,7 +338,8 @@ namespace DeviceStandIn
                         int typ = data.GetByte8();
                         int part = (sbyte)data.GetByte8();
                         int parts = data.GetByte8();
-                        if (!_diag.TryGetValue((addr, typ), out byte[] bytes))
+                        byte[] bytes = DiagAnswer(addr, typ);
+                        if (bytes == null)
                             return MsrvCommandResult.UnknownBlock;
                         answer = ProtoMsrv.GetPart(bytes, part, parts);
                         return MsrvCommandResult.Ok;
@@ -342,7 +348,8 @@ namespace DeviceStandIn
                 case DeviceCmd.ReadService:
                     {
                         int typ = data.GetByte8();
-                        if (!_service.TryGetValue((addr, typ), out byte[] bytes))
+                        byte[] bytes = ServiceAnswer(addr, typ, data);
+                        if (bytes == null)
                             return MsrvCommandResult.UnknownBlock;
                         answer = bytes;
                         return MsrvCommandResult.Ok;

@@ -40,7 +40,7 @@ namespace DriveConfigurator.Tests
         {
             public byte Mode;
             public ushort Value;
-            public TwoPartDiag() : base((MirevelDiagBlockTyp)6) { }
+            public TwoPartDiag() : base((MirevelDiagBlockTyp)12) { }
             public override int GetPartialParts() { return 2; }
             protected override byte[] OnRead() { return new byte[] { Mode, (byte)Value, (byte)(Value >> 8) }; }
             protected override bool OnWrite(byte[] buffer)
@@ -143,7 +143,7 @@ namespace DriveConfigurator.Tests
         {
             using (PanelStandIn panel = new PanelStandIn(TYP, SERIAL, PASS))
             {
-                panel.SetDiag(0, 6, new byte[] { 1, 0x34, 0x12 });
+                panel.SetDiag(0, 12, new byte[] { 1, 0x34, 0x12 });
                 panel.SetService(0, 1, new byte[] { 9, 8, 7, 6, 5, 4, 3, 2 });
                 MirevelDeviceConnect device = Tcp(panel.StartTcp(0), PASS);
                 Assert.True(device.Connect(TYP, SERIAL, null), device.LastError.Message);
