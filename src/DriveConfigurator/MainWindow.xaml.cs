@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 using SharpLib;
 
 namespace DriveConfigurator
@@ -22,6 +23,9 @@ namespace DriveConfigurator
         private MirevelDeviceManagerUsb _managerUsb;
         private MirevelNewsManager _newsManager;
         private DeviceTreeContextMenu _treeMenu;
+        private DispatcherTimer _timerTasks;
+
+        private const int TASKS_TICK_MS = 500;
 
         public MainWindow()
         {
@@ -45,6 +49,11 @@ namespace DriveConfigurator
             _managerUsb.Callback += OnManagerUsb;
 
             _newsManager = new MirevelNewsManager(GetDeviceTypes());
+
+            // Задачи выполняются по шагу за тик, в потоке окна: окна задач сообщают о ходе работы в поток, который их запустил
+            _timerTasks = new DispatcherTimer();
+            _timerTasks.Interval = TimeSpan.FromMilliseconds(TASKS_TICK_MS);
+            _timerTasks.Tick += TimerTasks_Tick;
 
             InitCommands();
         }
@@ -86,6 +95,12 @@ namespace DriveConfigurator
                     break;
                 case MainMenuOperation.DisconnectPcn:
                     DisconnectPcn();
+                    break;
+                case MainMenuOperation.TasksRun:
+                    TasksRun();
+                    break;
+                case MainMenuOperation.TasksStop:
+                    TasksStop();
                     break;
                 case MainMenuOperation.SearchDev:
                     SearchDevices();
@@ -285,8 +300,10 @@ namespace DriveConfigurator
                 case DeviceTreeMenuOperation.CommandSti:
                 case DeviceTreeMenuOperation.CommandModule:
                 case DeviceTreeMenuOperation.CommandIfaces:
-                    new WindowWriteReadCommand(model, item.Typ, module != null ? module.Adr : 0).ShowDialog();
-                    model.Save();
+                    // Окно отмечает блоки команды, выполняет их окно обмена с устройством
+                    WindowWriteReadCommand command = new WindowWriteReadCommand(model, item.Typ, module != null ? module.Adr : 0);
+                    if (command.ShowDialog() == true && command.CheckedItems > 0)
+                        WriteReadBase(model, DeviceBaseOperation.Command, -1);
                     break;
                 case DeviceTreeMenuOperation.ReadTemplate:
                 case DeviceTreeMenuOperation.ReadTemplateSti:
@@ -464,6 +481,80 @@ namespace DriveConfigurator
 
         #endregion
 
+        #region Задачи
+
+        /// <summary>
+        /// Начать выполнение задач устройств: пункт запуска запрещается, пункт паузы разрешается
+        /// </summary>
+        private void TasksRun()
+        {
+            int controllers = 0, tasks = 0, done = 0, errors = 0;
+            _manager.DoTasksState(ref controllers, ref tasks, ref done, ref errors);
+            if (tasks == 0)
+            {
+                WindowMessageBox.ShowInformation("Нет задач для выполнения: отметьте задачи на вкладке задач устройства");
+                return;
+            }
+            _manager.IsTasksRunning = true;
+            PART_mainMenu.TasksRunItem.IsEnabled = false;
+            PART_mainMenu.TasksStopItem.IsEnabled = true;
+            _timerTasks.Start();
+        }
+
+        /// <summary>
+        /// Приостановить выполнение задач (и по окончании всех задач); результаты сохраняются в файлы устройств
+        /// </summary>
+        private void TasksStop()
+        {
+            _timerTasks.Stop();
+            _manager.DoTasksStop();
+            _manager.IsTasksRunning = false;
+            PART_mainMenu.TasksRunItem.IsEnabled = true;
+            PART_mainMenu.TasksStopItem.IsEnabled = false;
+            foreach (MirevelDeviceModel model in _manager.Models)
+            {
+                if (HasTasksLeft(model, false))
+                    model.Save();
+            }
+            RebuildTree();
+        }
+
+        /// <summary>
+        /// Шаг задач: по завершении чтения конфигурации устройство сохраняется; когда невыполненных задач нет - пауза
+        /// </summary>
+        private void TimerTasks_Tick(object sender, EventArgs e)
+        {
+            MirevelDeviceModel read = _manager.DoTasksTick();
+            if (read != null && !read.IsDeviceDeleted)
+                read.Save();
+
+            int controllers = 0, tasks = 0, done = 0, errors = 0;
+            _manager.DoTasksState(ref controllers, ref tasks, ref done, ref errors);
+
+            bool left = false;
+            foreach (MirevelDeviceModel model in _manager.Models)
+                left |= HasTasksLeft(model, true);
+            if (!left)
+                TasksStop();
+            else if (read != null)
+                RebuildTree();
+        }
+
+        /// <summary>
+        /// У устройства есть отмеченные задачи (только невыполненные, если onlyNotDone)
+        /// </summary>
+        private static bool HasTasksLeft(MirevelDeviceModel model, bool onlyNotDone)
+        {
+            foreach (MirevelDeviceTask task in model.TaskCollOrdered)
+            {
+                if (task.TaskIsEnabled && (!onlyNotDone || task.TaskError != 1))
+                    return true;
+            }
+            return false;
+        }
+
+        #endregion
+
         #region Новости
 
         /// <summary>
@@ -473,6 +564,11 @@ namespace DriveConfigurator
         {
             _newsManager.SaveAll();
             _newsManager = new MirevelNewsManager(GetDeviceTypes());
+
+            // Задачи выполняются по шагу за тик, в потоке окна: окна задач сообщают о ходе работы в поток, который их запустил
+            _timerTasks = new DispatcherTimer();
+            _timerTasks.Interval = TimeSpan.FromMilliseconds(TASKS_TICK_MS);
+            _timerTasks.Tick += TimerTasks_Tick;
         }
 
         /// <summary>
@@ -491,6 +587,8 @@ namespace DriveConfigurator
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            if (_manager.IsTasksRunning)
+                TasksStop();
             _manager.Save();
             _managerUsb.StopThread();
             _managerPcn.DoPcnDisconnect();

@@ -719,6 +719,7 @@ namespace SharpLib
 							_windowTaskFirmwareUpd = new WindowWriteSbin(_currentTasksModel, 0, "");
 						}
 						_windowTaskFirmwareUpd.Model = _currentTasksModel;
+						_windowTaskFirmwareUpd.Progress = 0;
 						_windowTaskFirmwareUpd.LoadSbinFile(tskActive.TaskParam1);
 						_windowTaskFirmwareUpd.StartThread();
 
