@@ -41,6 +41,8 @@ namespace DriveConfigurator
             // The journal page reports read, clear and export requests through this callback. It
             // is registered once the control is loaded.
             PART_stiJournalControl.Init(OnJournalControl);
+            // Задачи, скопированные в другие устройства, меняют их строки в дереве.
+            PART_stiTasksControl.CallbackTasksChanged = delegate (MirevelDeviceModel model) { RaiseEventUpdateTreeStructure(); };
         }
 
         private void RaiseEventTabSelectionChanged()
