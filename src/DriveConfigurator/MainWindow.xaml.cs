@@ -22,6 +22,7 @@ namespace DriveConfigurator
         private MirevelDeviceManagerPcn _managerPcn;
         private MirevelDeviceManagerUsb _managerUsb;
         private MirevelNewsManager _newsManager;
+        private WindowNews _newsRefresh;
         private DeviceTreeContextMenu _treeMenu;
         private DispatcherTimer _timerTasks;
 
@@ -49,11 +50,18 @@ namespace DriveConfigurator
             _managerUsb.Callback += OnManagerUsb;
 
             _newsManager = new MirevelNewsManager(GetDeviceTypes());
+            StartNewsRefresh();
 
             // Задачи выполняются по шагу за тик, в потоке окна: окна задач сообщают о ходе работы в поток, который их запустил
             _timerTasks = new DispatcherTimer();
             _timerTasks.Interval = TimeSpan.FromMilliseconds(TASKS_TICK_MS);
             _timerTasks.Tick += TimerTasks_Tick;
+
+            PART_tabsControl.OnTabSelectionChanged += OnTabSelectionChanged;
+            PART_tabsControl.OnUpdateTreeStructure += OnUpdateTreeStructure;
+            PART_tabsControl.PART_stiTasksControl.DeviceMgr = _manager;
+            UpdateHelpArea();
+            ShowTabs();
 
             InitCommands();
         }
@@ -128,6 +136,8 @@ namespace DriveConfigurator
             WindowConfig window = new WindowConfig();
             window.ShowDialog();
             UpdateConnectTyp();
+            UpdateHelpArea();
+            OnTabSelectionChanged();
 
             if (window.NewsShowNow)
             {
@@ -232,9 +242,58 @@ namespace DriveConfigurator
         private void PART_deviceTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             DeviceTreeItem item = PART_deviceTree.SelectedDeviceItem;
-            if (item == null)
-                return;
-            _manager.Current = item.Model;
+            if (item != null)
+                _manager.Current = item.Model;
+            ShowTabs();
+        }
+
+        /// <summary>
+        /// Вкладки выбранного узла дерева (модель устройства, вид узла, адрес модуля)
+        /// </summary>
+        private void ShowTabs()
+        {
+            DeviceTreeItem item = PART_deviceTree.SelectedDeviceItem;
+            DeviceTreeItemModule module = item as DeviceTreeItemModule;
+            bool isCommentAreaClear = false;
+            PART_tabsControl.SetView(item != null ? item.Model : null, item != null ? item.Typ : DeviceTreeItemTyp.Unknow,
+                module != null ? module.Adr : 0, ref isCommentAreaClear, _manager.ModelsMultiSti.Count > 1);
+            OnTabSelectionChanged();
+            if (isCommentAreaClear)
+                PART_webBrowserHelp.NavigateToString("<html></html>");
+
+            // Новые новости для типа выбранного устройства показываются, если уведомления разрешены
+            if (item != null && Program.Config.NewsEnable == PrefWindowConfig.YES && _newsManager.IsNew(item.Model.Typ))
+                ShowNews(item.Model.Typ);
+        }
+
+        /// <summary>
+        /// Заголовок, строка состояния и страница справки выбранной вкладки
+        /// </summary>
+        private void OnTabSelectionChanged()
+        {
+            PART_textWorkspacesHeader.Text = PART_tabsControl.StrWorkspacesHeader;
+            PART_textStatus.Text = PART_tabsControl.StrStatusBar;
+            if (PART_webBrowserHelp.Visibility == Visibility.Visible && PART_tabsControl.UriCommentArea != null)
+                PART_webBrowserHelp.NavigateToStream(Application.GetResourceStream(PART_tabsControl.UriCommentArea).Stream);
+        }
+
+        /// <summary>
+        /// Изменение во вкладках, которое видно в дереве (например задачи): дерево строится заново
+        /// </summary>
+        private void OnUpdateTreeStructure(MirevelDeviceModel model)
+        {
+            RebuildTree();
+        }
+
+        /// <summary>
+        /// Поле справки скрывается настройкой "Скрывать поле комментариев"
+        /// </summary>
+        private void UpdateHelpArea()
+        {
+            bool hidden = Program.Config.HelpAreaDisable == PrefWindowConfig.YES;
+            PART_webBrowserHelp.Visibility = hidden ? Visibility.Collapsed : Visibility.Visible;
+            PART_splitterHelp.Visibility = PART_webBrowserHelp.Visibility;
+            PART_columnHelp.Width = hidden ? new GridLength(0) : new GridLength(250);
         }
 
         /// <summary>
@@ -562,13 +621,32 @@ namespace DriveConfigurator
         /// </summary>
         private void RebuildNews()
         {
+            StopNewsRefresh();
             _newsManager.SaveAll();
             _newsManager = new MirevelNewsManager(GetDeviceTypes());
+            StartNewsRefresh();
+        }
 
-            // Задачи выполняются по шагу за тик, в потоке окна: окна задач сообщают о ходе работы в поток, который их запустил
-            _timerTasks = new DispatcherTimer();
-            _timerTasks.Interval = TimeSpan.FromMilliseconds(TASKS_TICK_MS);
-            _timerTasks.Tick += TimerTasks_Tick;
+        /// <summary>
+        /// Если уведомления разрешены, окно новостей (не показанное) читает страницу обновлений в своем
+        /// потоке: через минуту после старта, затем раз в сутки
+        /// </summary>
+        private void StartNewsRefresh()
+        {
+            List<MirevelDeviceTyp> types = GetDeviceTypes();
+            if (Program.Config.NewsEnable != PrefWindowConfig.YES || types.Count == 0)
+                return;
+            _newsRefresh = new WindowNews(_newsManager, types[0]);
+            _newsRefresh.StartThread();
+        }
+
+        private void StopNewsRefresh()
+        {
+            if (_newsRefresh == null)
+                return;
+            _newsRefresh.StopThread();
+            _newsRefresh.Close();
+            _newsRefresh = null;
         }
 
         /// <summary>
@@ -592,6 +670,7 @@ namespace DriveConfigurator
             _manager.Save();
             _managerUsb.StopThread();
             _managerPcn.DoPcnDisconnect();
+            StopNewsRefresh();
             _newsManager.SaveAll();
             Program.SaveConfig();
         }
