@@ -1,47 +1,14 @@
-using System;
-
 namespace SharpLib
 {
     /// <summary>
-    /// Блок SMS. Программа не правит его поля, поэтому блок хранит байты устройства как есть
-    /// (DATA_SIZE байт): прочитанное из устройства записывается обратно и переносится шаблоном
-    /// без изменений.
+    /// Блок SMS.
+    /// Программа не правит его поля: блок хранит байты устройства как есть (DeviceBlockRaw).
     /// </summary>
-    public class DeviceBlockSms : DeviceBlockBase
+    public class DeviceBlockSms : DeviceBlockRaw
     {
-        public const int DATA_SIZE = 64;
-
-        private byte[] _data;
-
-        public byte[] Data
-        {
-            get { return _data; }
-            set { _data = value; }
-        }
-
         public DeviceBlockSms()
             : base(DeviceBlockBaseTyp.Sms)
         {
-            Data = new byte[DATA_SIZE];
-        }
-
-        protected override void OnFactory()
-        {
-            Data = new byte[DATA_SIZE];
-        }
-
-        protected override Byte[] OnRead()
-        {
-            ByteList list = new ByteList();
-            list.AddBufferLimited(Data, DATA_SIZE);
-            return list.Buffer;
-        }
-
-        protected override Boolean OnWrite(Byte[] buffer)
-        {
-            ByteList list = new ByteList(buffer);
-            Data = list.GetBuffer(DATA_SIZE);
-            return true;
         }
     }
 }

@@ -1,30 +1,13 @@
 namespace SharpLib
 {
     /// <summary>
-    /// Запрос состояния выходов у модуля, который отдает диагностику только сервисным запросом.
-    /// Запрос (1 байт) - код диагностического блока (MirevelDiagBlockTyp.Outputs); ответ - байты
-    /// этого блока в его раскладке, они разбираются в блок, переданный в конструктор.
+    /// Запрос состояния выходов у модуля (MirevelServiceBlockGetDiag)
     /// </summary>
-    public class MirevelServiceBlockGetOutputsDiag : MirevelServiceBlockBase
+    public class MirevelServiceBlockGetOutputsDiag : MirevelServiceBlockGetDiag
     {
-        private MirevelDiagBlockOutputs _block;
-
         public MirevelServiceBlockGetOutputsDiag(MirevelDiagBlockOutputs block)
-            : base(MirevelServiceBlockTyp.GetOutputsDiag)
+            : base(MirevelServiceBlockTyp.GetOutputsDiag, block)
         {
-            _block = block;
-        }
-
-        protected override byte[] OnRead()
-        {
-            ByteList list = new ByteList();
-            list.AddByte8((byte)_block.Typ);
-            return list.Buffer;
-        }
-
-        protected override bool OnWrite(byte[] buffer)
-        {
-            return _block.Write(buffer);
         }
     }
 }

@@ -1,30 +1,13 @@
 namespace SharpLib
 {
     /// <summary>
-    /// Запрос состояния шлейфов у модуля, который отдает диагностику только сервисным запросом.
-    /// Запрос (1 байт) - код диагностического блока (MirevelDiagBlockTyp.Shls); ответ - байты
-    /// этого блока в его раскладке, они разбираются в блок, переданный в конструктор.
+    /// Запрос состояния шлейфов у модуля (MirevelServiceBlockGetDiag)
     /// </summary>
-    public class MirevelServiceBlockGetShlsDiag : MirevelServiceBlockBase
+    public class MirevelServiceBlockGetShlsDiag : MirevelServiceBlockGetDiag
     {
-        private MirevelDiagBlockShls _block;
-
         public MirevelServiceBlockGetShlsDiag(MirevelDiagBlockShls block)
-            : base(MirevelServiceBlockTyp.GetShlsDiag)
+            : base(MirevelServiceBlockTyp.GetShlsDiag, block)
         {
-            _block = block;
-        }
-
-        protected override byte[] OnRead()
-        {
-            ByteList list = new ByteList();
-            list.AddByte8((byte)_block.Typ);
-            return list.Buffer;
-        }
-
-        protected override bool OnWrite(byte[] buffer)
-        {
-            return _block.Write(buffer);
         }
     }
 }

@@ -1,30 +1,13 @@
 namespace SharpLib
 {
     /// <summary>
-    /// Запрос состояния тампера у модуля, который отдает диагностику только сервисным запросом.
-    /// Запрос (1 байт) - код диагностического блока (MirevelDiagBlockTyp.Tamper); ответ - байты
-    /// этого блока в его раскладке, они разбираются в блок, переданный в конструктор.
+    /// Запрос состояния тампера у модуля (MirevelServiceBlockGetDiag)
     /// </summary>
-    public class MirevelServiceBlockGetTamperDiag : MirevelServiceBlockBase
+    public class MirevelServiceBlockGetTamperDiag : MirevelServiceBlockGetDiag
     {
-        private MirevelDiagBlockTamper _block;
-
         public MirevelServiceBlockGetTamperDiag(MirevelDiagBlockTamper block)
-            : base(MirevelServiceBlockTyp.GetTamperDiag)
+            : base(MirevelServiceBlockTyp.GetTamperDiag, block)
         {
-            _block = block;
-        }
-
-        protected override byte[] OnRead()
-        {
-            ByteList list = new ByteList();
-            list.AddByte8((byte)_block.Typ);
-            return list.Buffer;
-        }
-
-        protected override bool OnWrite(byte[] buffer)
-        {
-            return _block.Write(buffer);
         }
     }
 }
