@@ -139,6 +139,11 @@ namespace SharpLib
         {
         }
 
+        protected DeviceBlockSibTrack(DeviceBlockBaseTyp typ)
+            : base(typ)
+        {
+        }
+
         protected override void OnFactory()
         {
             Mode = SibTrackMode.Speed;
