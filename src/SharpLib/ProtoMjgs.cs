@@ -348,25 +348,8 @@ namespace SharpLib
                         return true;
                     }
 
-                    int remaining = (int)(end - DateTime.Now).TotalMilliseconds;
-                    if (remaining <= 0)
-                    {
-                        LastError = new ModuleError(ModuleErrorCode.Timeout, "Сервер не отвечает");
+                    if (!WaitReceived(_rxEvent, end, "Сервер не отвечает"))
                         return false;
-                    }
-                    ManualResetEvent interrupt = EventInterrupt;
-                    if (interrupt != null)
-                    {
-                        if (WaitHandle.WaitAny(new WaitHandle[] { _rxEvent, interrupt }, remaining) == 1)
-                        {
-                            LastError = new ModuleError(ModuleErrorCode.Exception, MsrvCommand.GetText(MsrvCommandResult.Cancelled));
-                            return false;
-                        }
-                    }
-                    else
-                    {
-                        _rxEvent.WaitOne(remaining);
-                    }
                 }
             }
         }

@@ -277,25 +277,8 @@ namespace SharpLib
                     if (received != null)
                         return Answer(received, out answer);
 
-                    int remaining = (int)(end - DateTime.Now).TotalMilliseconds;
-                    if (remaining <= 0)
-                    {
-                        LastError = new ModuleError(ModuleErrorCode.Timeout, MsrvCommand.GetText(MsrvCommandResult.Timeout));
+                    if (!WaitReceived(_rxEvent, end, MsrvCommand.GetText(MsrvCommandResult.Timeout)))
                         return false;
-                    }
-                    ManualResetEvent interrupt = EventInterrupt;
-                    if (interrupt != null)
-                    {
-                        if (WaitHandle.WaitAny(new WaitHandle[] { _rxEvent, interrupt }, remaining) == 1)
-                        {
-                            LastError = new ModuleError(ModuleErrorCode.Exception, MsrvCommand.GetText(MsrvCommandResult.Cancelled));
-                            return false;
-                        }
-                    }
-                    else
-                    {
-                        _rxEvent.WaitOne(remaining);
-                    }
                 }
             }
         }
