@@ -685,7 +685,8 @@ namespace SharpLib
 		/// <summary>
 		/// Task states: 1 checks the file and starts the worker; 2 polls until the worker thread is
 		/// gone. Success is judged by 100% progress, which leads to state 3 and then to OK on the
-		/// next tick. Failure ends with -4. A missing or empty firmware path gives -5.
+		/// next tick. Failure ends with -4. A missing or empty firmware path, or a file that does
+		/// not decode, gives -5 and starts no worker.
 		/// </summary>
 		private void DoTasksTickFirmwareUpd(ref MirevelDeviceTask tskActive)
 		{
@@ -721,6 +722,15 @@ namespace SharpLib
 						_windowTaskFirmwareUpd.Model = _currentTasksModel;
 						_windowTaskFirmwareUpd.Progress = 0;
 						_windowTaskFirmwareUpd.LoadSbinFile(tskActive.TaskParam1);
+						if (Program.Config.SbinPath == null)
+						{
+							tskActive.TaskStatus = "Ошибка открытия файла ПО";
+							tskActive.TaskActiveState = 0;
+							tskActive.TaskTimestamp = Time.NowToStr(TimeStampFormat.DateTime);
+							tskActive.TaskError = -5;
+							_currentTasksModel = null;
+							return;
+						}
 						_windowTaskFirmwareUpd.StartThread();
 
 						tskActive.TaskActiveState = 2;

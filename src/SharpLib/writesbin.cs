@@ -304,8 +304,8 @@ namespace SharpLib
 				{
 					bool error_to_repeat = false;
 					// Runs while attempts remain, forever when DeviceIOAttempts is -1, and past
-					// the limit whenever error_to_repeat was set. Any reply resets attempt, so the
-					// limit counts consecutive failures only.
+					// the limit whenever error_to_repeat was set. An accepted packet resets attempt,
+					// so the limit counts the failures of one packet only.
 					for ( int attempt = 0; (attempt < Program.Config.DeviceIOAttempts || Program.Config.DeviceIOAttempts == -1) || error_to_repeat; attempt++ )
 					{
 						error_to_repeat = false;
@@ -360,13 +360,12 @@ namespace SharpLib
 								byte[] packetReceive = _device.WriteSbinPacket(_adrTarget, packetSend);
 								if ( packetReceive != null )
 								{
-									// Any reply, even a rejected one, restarts the attempt count.
-									attempt = 0;
-
 									// Проверка ответа
 									var sbinResult = sbin.DecodeBlock(packetReceive);
 									if ( sbinResult == SbinResult.Ok )
 									{
+										// Only an accepted packet restarts the attempt count.
+										attempt = 0;
 										// Если последний блок, выходим из цикла
 										if ( sbin.NextBlock() == false )
 										{
