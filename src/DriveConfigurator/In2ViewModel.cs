@@ -342,8 +342,7 @@ namespace DriveConfigurator
                     else
                     {
                         // For any other tactic this getter resets the input's telemetry channel
-                        // and filter to factory values without setting IsDirty; reading the
-                        // property therefore changes the configuration.
+                        // and filter to factory values and marks both blocks changed.
                         if (_model.Config.BlockSibTelem2Channels != null)
                         {
                             int kor = (_model.Typ == MirevelDeviceTyp.Mirag_DT_02) || (_model.Typ == MirevelDeviceTyp.Mirag_DT_03) ? 2 : 4;
@@ -357,9 +356,11 @@ namespace DriveConfigurator
                                 // Event filters are not reset here, unlike in the FlagTelemetry
                                 // setter.
                                 _model.Config.BlockSibTelem2Channels.TelemChannels[index].Factory();
+                                _model.Config.BlockSibTelem2Channels.IsDirty = true;
                                 if (_model.Config.BlockSibTelem2 != null)
                                 {
                                     _model.Config.BlockSibTelem2.Filter[index].Factory();
+                                    _model.Config.BlockSibTelem2.IsDirty = true;
                                 }
                             }
                         }
@@ -407,11 +408,11 @@ namespace DriveConfigurator
                         return true;
                     else
                     {
-                        if (_model.Config.BlockShls != null)
+                        if ((_model.Config.BlockShls != null) && _model.Config.BlockShls.Shls[_index].Auto)
                         {
-                            // For any other tactic the getter clears Auto without setting IsDirty,
-                            // so reading this property can change the configuration.
+                            // For any other tactic the getter clears Auto and marks the block changed.
                             _model.Config.BlockShls.Shls[_index].Auto = false;
+                            _model.Config.BlockShls.IsDirty = true;
                         }
                     }
                 }

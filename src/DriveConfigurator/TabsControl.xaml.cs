@@ -148,11 +148,11 @@ namespace DriveConfigurator
                                     }
                                     str += "\r\n";
 
-                                    // The counter is placed in front of the line with no separator
-                                    // between it and the time.
+                                    // The counter is placed in front of the line, one space before
+                                    // the time.
                                     if (logEvent.PrependCounter)
                                     {
-                                        writer.Write(logEvent.Counter + str);
+                                        writer.Write(logEvent.Counter + " " + str);
                                     }
                                     else
                                     {

@@ -504,7 +504,7 @@ namespace SharpLib
             ComboBox cmb = sender as ComboBox;
             if (cmb != null)
             {
-                int pos = (int)(cmb.Tag.ToUInt32Ex());
+                int pos = _llsInterfaceViewModel.LlsSensorsViewModelColl.IndexOf(cmb.DataContext as LlsSensorViewModel);
 
                 ICollectionView collectionView = CollectionViewSource.GetDefaultView(_llsInterfaceViewModel.LlsSensorsViewModelColl);
                 if (collectionView != null)

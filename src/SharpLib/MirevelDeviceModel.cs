@@ -2385,6 +2385,7 @@ namespace SharpLib
                         this.Config.BlockSibTactic = modelTemplate.Config.BlockSibTactic;
                     if (this.Config.BlockKeysMars != null && modelTemplate.Config.BlockKeysMars != null)
                         this.Config.BlockKeysMars = modelTemplate.Config.BlockKeysMars;
+                    this.KeyOwners = modelTemplate.KeyOwners;
                     if (this.Config.BlockSibTelem != null && modelTemplate.Config.BlockSibTelem != null)
                         this.Config.BlockSibTelem = modelTemplate.Config.BlockSibTelem;
                     if (this.Config.BlockSibTrack != null && modelTemplate.Config.BlockSibTrack != null)

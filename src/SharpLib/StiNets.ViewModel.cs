@@ -235,16 +235,16 @@ namespace SharpLib
           return "";
         }
         // After a read, the getter also copies IMSI into the model so it can be shown later,
-        // before the next read.
+        // before the next read; the main row keeps it in the first slot, a reserve row in the second.
         if (blockModem.IsReadAtLeastOnce == true)
         {
-          if (_idxNet == 0)
+          if ((_idxMdm == 0) && (_idxNet == 0))
           {
             _model.Imsi1 = blockModem.Imsi1;
           }
           else
           {
-            _model.Imsi2 = blockModem.Imsi2;
+            _model.Imsi2 = (_idxNet == 0) ? blockModem.Imsi1 : blockModem.Imsi2;
           }
 
           if (_idxNet == 0)
@@ -255,7 +255,7 @@ namespace SharpLib
         }
         else
         {
-          if (_idxNet == 0)
+          if ((_idxMdm == 0) && (_idxNet == 0))
           {
             return _model.Imsi1;
           }
@@ -278,10 +278,10 @@ namespace SharpLib
         }
         if (blockModem.IsReadAtLeastOnce == true)
         {
-          if (_idxNet == 0)
+          if ((_idxMdm == 0) && (_idxNet == 0))
           {
             // One modem block reports one IMEI; it is saved under the slot matching this row's
-            // network.
+            // number: the main row's in the first, a reserve row's in the second.
             _model.Imei1 = blockModem.Imei;
           }
           else
@@ -293,7 +293,7 @@ namespace SharpLib
         }
         else
         {
-          if (_idxNet == 0)
+          if ((_idxMdm == 0) && (_idxNet == 0))
           {
             return _model.Imei1;
           }

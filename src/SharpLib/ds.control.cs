@@ -372,9 +372,8 @@ namespace SharpLib
             CheckBox checkbox = sender as CheckBox;
             if(checkbox != null)
             {
-                // Tag holds the slot index, not the row position; it is clamped below because
-                // slots can be sparse.
-                int idx = (int)checkbox.Tag.ToUInt32Ex();
+                // The row's position in the list, which shows only some slots.
+                int idx = _dsSensorsViewModelColl.IndexOf(checkbox.DataContext as DsSensorViewModel);
                 ICollectionView collView = CollectionViewSource.GetDefaultView(_dsSensorsViewModelColl);
                 if (collView != null)
                 {
@@ -383,8 +382,6 @@ namespace SharpLib
                     collView.MoveCurrentToPosition(-1); //показывает всю телеметрию
                     if (idx >= _dsSensorsViewModelColl.Count)
                     {
-                        // With slots 0 and 3 shown, the tag 3 becomes row 1; an empty list gives
-                        // 0.
                         idx = _dsSensorsViewModelColl.Count > 0 ? _dsSensorsViewModelColl.Count - 1 : 0;
                     }
                     collView.MoveCurrentToPosition(idx);

@@ -184,5 +184,71 @@ namespace DriveConfigurator.Tests
             loadedKey.ApplyViewModel(loaded);
             Assert.Equal("Иванов", loadedKey.KeyOwner);
         }
+
+        [Fact]
+        public void InputTacticChangeFreesTelemetryAndAutoRetakeAndMarksTheirBlocks()
+        {
+            MirevelDeviceModel model = NewSibir();
+            MirevelDeviceConfig config = model.Config;
+            config.BlockIns = new DeviceBlockIns();
+            config.BlockShls = new DeviceBlockShls();
+            config.BlockSibTelem2Channels = new DeviceBlockSibTelem2Channels();
+            config.BlockSibTelem2 = new DeviceBlockSibTelem2();
+            config.BlockIns.Ins[6].InTactic = InputTactic.Analog;
+            Assert.True(config.BlockSibTelem2Channels.TelemetryChannelIndexSet(101, 6) >= 0);
+            config.BlockShls.Shls[6].Auto = true;
+            DriveConfigurator.In2ViewModel in6 = new DriveConfigurator.In2ViewModel(6);
+            in6.ApplyViewModel(model);
+            Assert.True(in6.FlagTelemetryIsEnabled);
+
+            in6.TacticItemSelected = InputTactic.Guard.ToText();
+            config.BlockSibTelem2Channels.IsDirty = config.BlockSibTelem2.IsDirty = false;
+            Assert.False(in6.FlagTelemetryIsEnabled);
+            Assert.True(config.BlockSibTelem2Channels.IsDirty);
+            Assert.True(config.BlockSibTelem2.IsDirty);
+            Assert.True(Sent(config.BlockSibTelem2Channels).TelemetryChannelIndexGet(101, 6) < 0);
+
+            // Auto re-arm is kept for a guard loop and cleared, once, for any other tactic
+            Assert.True(in6.FlagAutoRetakeIsEnabled);
+            in6.TacticItemSelected = InputTactic.Digital.ToText();
+            config.BlockShls.IsDirty = false;
+            Assert.False(in6.FlagAutoRetakeIsEnabled);
+            Assert.True(config.BlockShls.IsDirty);
+            Assert.False(Sent(config.BlockShls).Shls[6].Auto);
+            config.BlockShls.IsDirty = false;
+            Assert.False(in6.FlagAutoRetakeIsEnabled);
+            Assert.False(config.BlockShls.IsDirty);
+        }
+
+        [Fact]
+        public void SecondModemKeepsItsImeiAndImsiInItsOwnSlotAcrossTheDeviceFile()
+        {
+            // The second modem of a Mirag_M8_10 (whose configuration cannot be made here), given to this model
+            MirevelDeviceModel model = NewSibir();
+            model.Diag.BlockModem2 = new MirevelDiagBlockModem(MirevelDiagBlockTyp.Modem2);
+            MirevelDiagBlockModem modem = new MirevelDiagBlockModem(MirevelDiagBlockTyp.Modem2);
+            modem.Imei = "356938035643809";
+            modem.Imsi1 = "250011234567890";
+            Assert.True(model.Diag.BlockModem2.Write(modem.Read()));
+            StiNetsViewModel second = new StiNetsViewModel(1, 0);
+            second.ApplyViewModel(model);
+            Assert.Equal("356938035643809", second.Imei);
+            Assert.Equal("250011234567890", second.Imsi);
+
+            XmlSerializer xs = new XmlSerializer(typeof(MirevelDeviceModel));
+            StringWriter sw = new StringWriter();
+            xs.Serialize(sw, model);
+            MirevelDeviceModel loaded = (MirevelDeviceModel)xs.Deserialize(new StringReader(sw.ToString()));
+            loaded.ProcessAfterDeserialize();
+
+            loaded.Diag.BlockModem2 = new MirevelDiagBlockModem(MirevelDiagBlockTyp.Modem2);
+            StiNetsViewModel loadedFirst = new StiNetsViewModel(0, 0), loadedSecond = new StiNetsViewModel(1, 0);
+            loadedFirst.ApplyViewModel(loaded);
+            loadedSecond.ApplyViewModel(loaded);
+            Assert.Equal("356938035643809", loadedSecond.Imei);
+            Assert.Equal("250011234567890", loadedSecond.Imsi);
+            Assert.Equal("", loadedFirst.Imei);
+            Assert.Equal("", loadedFirst.Imsi);
+        }
     }
 }
