@@ -324,7 +324,8 @@ namespace SharpLib
         }
 
         /// <summary>
-        /// Вход открытым паролем связи и чтение версии (Version); соединение остается открытым
+        /// Вход открытым паролем связи и чтение версии (Version); затем сеанс завершается и порт
+        /// закрывается (следующая операция входит сама)
         /// </summary>
         public bool UnencryptedVersion()
         {
@@ -332,7 +333,8 @@ namespace SharpLib
         }
 
         /// <summary>
-        /// Вход шифрованным паролем связи и чтение версии (Version); соединение остается открытым
+        /// Вход шифрованным паролем связи и чтение версии (Version); затем сеанс завершается и
+        /// порт закрывается (следующая операция входит сама)
         /// </summary>
         public bool EncryptedVersion()
         {
@@ -345,7 +347,7 @@ namespace SharpLib
         /// </summary>
         public bool UnencryptedFactory()
         {
-            if (!_isConnected && !SignInVersion(false))
+            if (!_isConnected && !SignInSession(false))
                 return false;
             byte[] answer;
             bool result = Exec(0, DeviceCmd.Factory, null, _timeoutMs, out answer);
@@ -438,6 +440,17 @@ namespace SharpLib
         }
 
         private bool SignInVersion(bool encrypted)
+        {
+            if (!SignInSession(encrypted))
+                return false;
+            Disconnect(false);
+            return true;
+        }
+
+        /// <summary>
+        /// Открывает канал и входит; соединение остается открытым
+        /// </summary>
+        private bool SignInSession(bool encrypted)
         {
             if (!_channel.IsOpen && !_channel.Open())
             {

@@ -92,15 +92,33 @@ namespace DriveConfigurator.Tests
                 Assert.True(dev.EncryptedVersion(), dev.LastError.Message);
                 Assert.Equal(777u, dev.Version.Serial);
                 Assert.Equal(pair.ProgramEnd, dev.Channel.LinkName);
-                // Held open by the connection, the port is still listed
                 Assert.Contains(pair.ProgramEnd, Hardware.GetListMirevelUsb());
 
                 pair.Dispose();
-                Assert.True(dev.Channel.IsOpen);
                 Assert.DoesNotContain(pair.ProgramEnd, Hardware.GetListMirevelUsb());
-                dev.Disconnect(false);
             }
             Program.Config.UsbExtraPorts = new string[0];
+        }
+
+        [Fact]
+        public void IdentifyingAPanelLeavesItsPortFreeForTheFactoryReset()
+        {
+            using (PtyPair pair = new PtyPair(TestDirs.Make(), "usb"))
+            using (PanelStandIn panel = new PanelStandIn(MirevelDeviceTyp.Sibir_100, 777, PanelStandIn.FACTORY_LINK_PASS))
+            {
+                panel.StartSerial(pair.PanelEnd);
+                // The connection the manager makes and keeps for the panel
+                MirevelDeviceConnect dev = new MirevelDeviceConnect(pair.ProgramEnd, "11111", MirevelDeviceTyp.Unknow, 0);
+                Assert.True(dev.EncryptedVersion(), dev.LastError.Message);
+                Assert.False(ChannelSerial.IsPortOpenByLink(pair.ProgramEnd));
+
+                // The factory reset's steps (window.writereadbase, Factory)
+                MirevelDeviceConnect sdc = new MirevelDeviceConnect(pair.ProgramEnd, "11111", MirevelDeviceTyp.Unknow, 0);
+                Assert.True(sdc.UnencryptedVersion(), sdc.LastError.Message);
+                Assert.Equal(dev.Version.Serial, sdc.Version.Serial);
+                Assert.True(sdc.UnencryptedFactory(), sdc.LastError.Message);
+                Assert.Equal(1, panel.FactoryCount);
+            }
         }
 
         [Fact]
