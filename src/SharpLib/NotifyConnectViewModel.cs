@@ -117,6 +117,76 @@ namespace SharpLib
 
         #endregion
 
+        #region Параметры канала SMS (блок SMS)
+
+        public string SmsPhone1
+        {
+            get { return SmsPhoneGet(0); }
+            set { SmsPhoneSet(0, value); }
+        }
+
+        public string SmsPhone2
+        {
+            get { return SmsPhoneGet(1); }
+            set { SmsPhoneSet(1, value); }
+        }
+
+        public string SmsPhone3
+        {
+            get { return SmsPhoneGet(2); }
+            set { SmsPhoneSet(2, value); }
+        }
+
+        public string SmsPhone4
+        {
+            get { return SmsPhoneGet(3); }
+            set { SmsPhoneSet(3, value); }
+        }
+
+        #endregion
+
+        #region Параметры канала TCP/IP модуля (блок сообщений модуля)
+
+        /// <summary>
+        /// Основной IP-адрес сервера модуля
+        /// </summary>
+        public string MarsServerMain
+        {
+            get { return MarsServerGet(0); }
+            set { MarsServerSet(0, value); }
+        }
+
+        /// <summary>
+        /// Резервный IP-адрес сервера модуля
+        /// </summary>
+        public string MarsServerReserve
+        {
+            get { return MarsServerGet(1); }
+            set { MarsServerSet(1, value); }
+        }
+
+        /// <summary>
+        /// Оператор SIM-карты модуля
+        /// </summary>
+        public string MarsProvider
+        {
+            get { return (_model == null || _model.Config.BlockMiMars == null) ? "" : _model.Config.BlockMiMars.Provider; }
+            set
+            {
+                if (value == null || _model == null || _model.Config.BlockMiMars == null)
+                    return;
+                if (value == PROVIDERS_EDIT)
+                    ProvidersEdit();
+                else if (_model.Config.BlockMiMars.Provider != value)
+                {
+                    _model.Config.BlockMiMars.Provider = value;
+                    _model.Config.BlockMiMars.IsDirty = true;
+                }
+            }
+        }
+
+        #endregion
+
         public NotifyConnectViewModel(StiType typ)
         {
             _typ = typ;
@@ -125,23 +195,21 @@ namespace SharpLib
 
             if (typ == StiType.TcpIp)
             {
-                TextBox textBox = new TextBox();
-                textBox.SetBinding(TextBox.TextProperty, new Binding("ServerMain") { Source = this });
-                textBox.MaxLength = 63;
-                _props.Add(new ConfgListItem("", "Адрес сервера (IP-адрес или имя), основной", textBox, ""));
-
-                textBox = new TextBox();
-                textBox.SetBinding(TextBox.TextProperty, new Binding("ServerReserve") { Source = this });
-                textBox.MaxLength = 63;
-                _props.Add(new ConfgListItem("", "Адрес сервера (IP-адрес или имя), резервный", textBox, ""));
-
-                _comboProvider1 = new ComboCellProvidersEdtbl();
-                _comboProvider1.SetBinding(ComboCellProvidersEdtbl.SelectedValueProperty, new Binding("Provider1") { Source = this, Mode = BindingMode.TwoWay });
-                _props.Add(new ConfgListItem("", "Оператор SIM-карты 1", _comboProvider1, ""));
-
-                _comboProvider2 = new ComboCellProvidersEdtbl();
-                _comboProvider2.SetBinding(ComboCellProvidersEdtbl.SelectedValueProperty, new Binding("Provider2") { Source = this, Mode = BindingMode.TwoWay });
-                _props.Add(new ConfgListItem("", "Оператор SIM-карты 2", _comboProvider2, ""));
+                AddTextRow("ServerMain", 63, "Адрес сервера (IP-адрес или имя), основной");
+                AddTextRow("ServerReserve", 63, "Адрес сервера (IP-адрес или имя), резервный");
+                _comboProvider1 = AddProviderRow("Provider1", "Оператор SIM-карты 1");
+                _comboProvider2 = AddProviderRow("Provider2", "Оператор SIM-карты 2");
+            }
+            else if (typ == StiType.TcpIpMars)
+            {
+                AddTextRow("MarsServerMain", 15, "Адрес сервера (IP-адрес), основной");
+                AddTextRow("MarsServerReserve", 15, "Адрес сервера (IP-адрес), резервный");
+                _comboProvider1 = AddProviderRow("MarsProvider", "Оператор SIM-карты");
+            }
+            else if (typ == StiType.Sms)
+            {
+                for (int i = 1; i <= DeviceBlockSms.PHONES_COUNT; i++)
+                    AddTextRow("SmsPhone" + i, DeviceBlockSms.PHONE_SIZE, "Номер телефона для SMS " + i);
             }
             else if (typ == StiType.Data)
             {
@@ -151,6 +219,24 @@ namespace SharpLib
             {
                 _props.Add(new ConfgListItem("", "Номера телефонов", new TextBlock { Text = "задаются на вкладке 'Голосовая связь'" }, ""));
             }
+        }
+
+        // Строка параметра: поле ввода, привязанное к свойству path
+        private void AddTextRow(string path, int maxLength, string name)
+        {
+            TextBox textBox = new TextBox();
+            textBox.SetBinding(TextBox.TextProperty, new Binding(path) { Source = this });
+            textBox.MaxLength = maxLength;
+            _props.Add(new ConfgListItem("", name, textBox, ""));
+        }
+
+        // Строка параметра: список операторов, привязанный к свойству path
+        private ComboCellProvidersEdtbl AddProviderRow(string path, string name)
+        {
+            ComboCellProvidersEdtbl combo = new ComboCellProvidersEdtbl();
+            combo.SetBinding(ComboCellProvidersEdtbl.SelectedValueProperty, new Binding(path) { Source = this, Mode = BindingMode.TwoWay });
+            _props.Add(new ConfgListItem("", name, combo, ""));
+            return combo;
         }
 
         /// <summary>
@@ -170,6 +256,11 @@ namespace SharpLib
             OnPropertyChanged("ServerReserve");
             OnPropertyChanged("Provider1");
             OnPropertyChanged("Provider2");
+            for (int i = 1; i <= DeviceBlockSms.PHONES_COUNT; i++)
+                OnPropertyChanged("SmsPhone" + i);
+            OnPropertyChanged("MarsServerMain");
+            OnPropertyChanged("MarsServerReserve");
+            OnPropertyChanged("MarsProvider");
         }
 
         private string ProviderGet(int isp)
@@ -196,15 +287,51 @@ namespace SharpLib
             }
         }
 
+        private string SmsPhoneGet(int index)
+        {
+            return (_model == null || _model.Config.BlockSms == null) ? "" : _model.Config.BlockSms.Phones[index];
+        }
+
+        private void SmsPhoneSet(int index, string value)
+        {
+            if (value == null || _model == null || _model.Config.BlockSms == null)
+                return;
+            if (_model.Config.BlockSms.Phones[index] != value)
+            {
+                _model.Config.BlockSms.Phones[index] = value;
+                _model.Config.BlockSms.IsDirty = true;
+            }
+        }
+
+        private string MarsServerGet(int index)
+        {
+            return (_model == null || _model.Config.BlockMiMars == null) ? "" : _model.Config.BlockMiMars.Points[index].Ip.Text;
+        }
+
+        private void MarsServerSet(int index, string value)
+        {
+            if (value == null || _model == null || _model.Config.BlockMiMars == null)
+                return;
+            IpAddr ip = _model.Config.BlockMiMars.Points[index].Ip;
+            if (ip.Text != value)
+            {
+                ip.Text = value;
+                _model.Config.BlockMiMars.IsDirty = true;
+            }
+        }
+
         private void ProvidersEdit()
         {
             WindowProviders window = new WindowProviders();
             window.ShowDialog();
 
+            // У канала TCP/IP модуля один оператор (_comboProvider1)
             _comboProvider1.RebuildComboContent();
-            _comboProvider2.RebuildComboContent();
+            if (_comboProvider2 != null)
+                _comboProvider2.RebuildComboContent();
             OnPropertyChanged("Provider1");
             OnPropertyChanged("Provider2");
+            OnPropertyChanged("MarsProvider");
         }
     }
 }

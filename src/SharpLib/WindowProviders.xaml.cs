@@ -172,6 +172,7 @@ namespace SharpLib
 					}
 					ProviderViewModel provViewModel = new ProviderViewModel();
 					provViewModel.ProvName = window.Text;
+					provViewModel.ProvIco = "Другой";
 
 					// The new provider is saved and registered immediately, so Cancel does not
 					// undo it. Arguments after the icon are Ussd, Login, Pass, Apn and

@@ -124,6 +124,35 @@ namespace DriveConfigurator.Tests
         }
 
         [Fact]
+        public void SmsNumbersAndModuleServersSurviveBytesAndDeviceFile()
+        {
+            // The types with an SMS block also hold the outputs block, which cannot be built here:
+            // the SMS block is put on a Sibir, whose module holds the module's message block.
+            MirevelDeviceModel model = new MirevelDeviceModel(MirevelDeviceTyp.Sibir_100, 7002);
+            MirevelDeviceModel module = model.AddOrReplaceModule(MirevelDeviceTyp.Sibir_Term_Wismo218, 129);
+            model.Config.BlockSms = new DeviceBlockSms();
+            model.Config.BlockSms.Phones[3] = "+79001234567";
+            DeviceBlockMiMars mars = module.Config.BlockMiMars;
+            mars.Points[1].Ip.Text = "10.20.30.40";
+            mars.Provider = "Оператор 2";
+            mars.Reserved[23] = 0x5A;
+
+            Assert.Equal("+79001234567", Copy(model.Config.BlockSms).Phones[3]);
+            Assert.Equal(mars.Read(), Copy(mars).Read());
+
+            XmlSerializer xs = new XmlSerializer(typeof(MirevelDeviceModel));
+            StringWriter sw = new StringWriter();
+            xs.Serialize(sw, model);
+            MirevelDeviceModel loaded = (MirevelDeviceModel)xs.Deserialize(new StringReader(sw.ToString()));
+            loaded.ProcessAfterDeserialize();
+            Assert.Equal(new[] { "", "", "", "+79001234567" }, loaded.Config.BlockSms.Phones);
+            DeviceBlockMiMars marsLoaded = loaded.GetModelByModule(129).Config.BlockMiMars;
+            Assert.Equal("10.20.30.40", marsLoaded.Points[1].Ip.Text);
+            Assert.Equal("Оператор 2", marsLoaded.Provider);
+            Assert.Equal(mars.Read(), marsLoaded.Read());
+        }
+
+        [Fact]
         public void SibTacticFactoryGivesGuardWithStockAlarmAndSerializesToXml()
         {
             DeviceBlockSibTactic block = new DeviceBlockSibTactic();
@@ -159,12 +188,12 @@ namespace DriveConfigurator.Tests
             yield return new object[] { new DeviceBlockRcd(), DeviceBlockRcd.TOTAL_SIZE };
             yield return new object[] { new DeviceBlockIns(), DeviceBlockIns.TOTAL_SIZE };
             yield return new object[] { new DeviceBlockMi(), DeviceBlockMi.TOTAL_SIZE };
-            yield return new object[] { new DeviceBlockMiMars(), DeviceBlockMiMars.DATA_SIZE };
+            yield return new object[] { new DeviceBlockMiMars(), DeviceBlockMiMars.TOTAL_SIZE };
             yield return new object[] { new DeviceBlockDallas(), DeviceBlockDallas.TOTAL_SIZE };
             yield return new object[] { new DeviceBlockTamper(), DeviceBlockTamper.TOTAL_SIZE };
             yield return new object[] { new DeviceBlockRs485(), DeviceBlockRs485.TOTAL_SIZE };
             yield return new object[] { new DeviceBlockDns(), DeviceBlockDns.TOTAL_SIZE };
-            yield return new object[] { new DeviceBlockSms(), DeviceBlockSms.DATA_SIZE };
+            yield return new object[] { new DeviceBlockSms(), DeviceBlockSms.TOTAL_SIZE };
             yield return new object[] { new DeviceBlockEgts(), DeviceBlockEgts.DATA_SIZE };
             yield return new object[] { new DeviceBlockSibTactic(), DeviceBlockSibTactic.TOTAL_SIZE };
         }
