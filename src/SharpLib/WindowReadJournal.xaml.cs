@@ -167,7 +167,13 @@ namespace SharpLib
 		//	PART_buttonClose - события
 		private void PART_buttonClose_Click(object sender, RoutedEventArgs e)
 		{
-			this.StopThread();
+			if (_thread != null)
+			{
+				this.StopThread();
+				this.PART_buttonClose.Content = "Закрыть";
+			}
+			else
+				this.Close();
 		}
 		private void Window_Closing(object sender, CancelEventArgs e)
 		{
@@ -201,7 +207,8 @@ namespace SharpLib
 		}
 		private void ExecuteThread()
 		{
-			// Starts as true. Only a lock failure or exhausted attempts clear it.
+			// Starts as true. Only a lock failure, a journal file that cannot be created (the
+			// journal reports its error) or exhausted attempts clear it.
 			this._allComplete = true;
 			if (this._model.ModelLockTry() == false)
 			{
@@ -220,6 +227,7 @@ namespace SharpLib
 				if (journal.JournalWriterOpen() == false)
 				{
 					bInit = false;
+					this._allComplete = false;
 				}
 			}
 			if (bInit == true)

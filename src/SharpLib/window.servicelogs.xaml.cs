@@ -54,12 +54,13 @@ namespace SharpLib
             {
                 // Files that fail to deserialize are skipped, and files claiming a fixed profile
                 // name are ignored so the freshly built fixed profiles stay the only ones with
-                // those names.
+                // those names. The unnamed profile of an earlier device is ignored too: it is made
+                // anew below from this device's levels.
                 foreach (string fileName in Directory.GetFiles(dirName, "*.xml"))
                 {
                     DeviceBlockLog config = (DeviceBlockLog)Xmler.LoadSerialize(fileName, typeof(DeviceBlockLog));
                     if (config == null) continue;
-                    if (config.ConfigName == "Выкл." || config.ConfigName == "Вкл.") continue;
+                    if (config.ConfigName == "Выкл." || config.ConfigName == "Вкл." || config.ConfigName == "Без имени") continue;
                     _blockLogColl.Add(config);
                 }
             }

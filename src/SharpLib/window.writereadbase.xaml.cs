@@ -1003,9 +1003,8 @@ namespace SharpLib
                 }
                 //
                 RecursiveBlockOperationSet(isRead, RWBaseRazdel, RWBasePkp);
-                // Counting runs here even though it runs again below, so the extra unit is added
-                // twice on this path; _totalBlocksCount is only reset at the start of
-                // RecursiveBaseRW.
+                // This count only checks for changed blocks; the count below starts again from
+                // zero.
                 if (isRead == false && IsSmartIO == true)
                 {
                     RecursiveBlockCounter(isRead);
@@ -1032,6 +1031,7 @@ namespace SharpLib
                 }
                 if (_allComplete == true)
                 {
+                    _totalBlocksCount = 0;
                     RecursiveBlockCounter(isRead);
                     _totalBlocksIndex = 0;
                     RecursiveBlockProcessor(_model, isRead);
@@ -1644,6 +1644,9 @@ namespace SharpLib
                             {
                                 md.VersionWasNeverRead = false;
                             }
+                            // A module removed, added or changed is reported in the status.
+                            if (error != "")
+                                ExecuteThreadStatusUpdate(-2, error);
                             //
                             result = true;
                             break;
