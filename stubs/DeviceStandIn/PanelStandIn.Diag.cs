@@ -1,6 +1,7 @@
 // Diagnostics and service requests of the panel stand-in, answered from what the panel keeps.
 // A diagnostic block starts from the bytes the host gave for it (SetDiag; none - an empty
-// block), and the panel puts its own state over them:
+// block, if the type at the address has one: MirevelDeviceDiag of that type), and the panel puts
+// its own state over them:
 //   Rcd      - Mode from the guard of the first section (razdel 0, the one the read/write
 //              window arms by default); armed with a violated loop - Alarm. AlarmShl: 0 when no
 //              loop of the address is violated, else 1 when armed, 2 (wrong state) when disarmed
@@ -14,6 +15,7 @@
 // GetShlsDiag/GetOutputsDiag/GetTamperDiag answer the diagnostic block named in the request.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using SharpLib;
 
 namespace DeviceStandIn
@@ -91,7 +93,15 @@ namespace DeviceStandIn
                         return touch.Read();
                     }
             }
-            return given;
+            if (given != null)
+                return given;
+            MirevelDeviceDiag diag = new MirevelDeviceDiag(ModuleTyp(addr));
+            foreach (PropertyInfo property in typeof(MirevelDeviceDiag).GetProperties())
+            {
+                if (property.GetValue(diag) is MirevelDiagBlockBase empty && (int)empty.Typ == typ)
+                    return empty.Read();
+            }
+            return null;
         }
 
         private MirevelDiagBlockShls DiagShls(int addr)

@@ -7,7 +7,8 @@
 // images by module address (taken packet by packet and checked as src/SharpLib/Sbin.cs
 // describes), the key secret, Touch Memory keys touched on a reader, Bluetooth devices and
 // temperature sensors it "sees", analog inputs. The diagnostics that show its own state (guard,
-// loops, outputs, clock, reader) are made from that state (PanelStandIn.Diag.cs).
+// loops, outputs, clock, reader) are made from that state (PanelStandIn.Diag.cs); the version
+// block, and each block nobody has written, from its type and version (PanelStandIn.Config.cs).
 // It refuses a wrong link password and an HTTP request without the token it was given.
 // Tests start it in-process (new PanelStandIn(...), StartTcp / StartSerial / StartHttp, Stop);
 // `dotnet run --project stubs/DeviceStandIn -- --help` runs it on its own.
@@ -42,7 +43,8 @@ namespace DeviceStandIn
         private ushort _verBase = 1;
         private int _boot;
 
-        private readonly HashSet<int> _modules = new HashSet<int> { 0 };
+        /// <summary>Modules answering by RS-485 address, with their types (0 - the panel)</summary>
+        private readonly Dictionary<int, MirevelDeviceTyp> _modules = new Dictionary<int, MirevelDeviceTyp>();
         private readonly Dictionary<(int, int), byte[]> _blocks = new Dictionary<(int, int), byte[]>();
         private readonly Dictionary<(int, int), List<byte>> _blockParts = new Dictionary<(int, int), List<byte>>();
         private readonly Dictionary<(int, int), byte[]> _diag = new Dictionary<(int, int), byte[]>();
@@ -79,6 +81,7 @@ namespace DeviceStandIn
             _typ = typ;
             _serial = serial;
             _linkPass = linkPass;
+            _modules[0] = typ;
             RazdelCount = 4;
             RelayCount = 8;
         }
@@ -98,15 +101,37 @@ namespace DeviceStandIn
             lock (_state) { _verHi = hi; _verLo = lo; _verLit = lit; _verBase = verBase; _hwRev = hwRev; _swRev = swRev; }
         }
 
-        /// <summary>A module answering on the RS-485 address (0, the panel, always answers)</summary>
-        public void AddModule(int addr) { lock (_state) _modules.Add(addr); }
+        /// <summary>
+        /// A module of type typ answering on the RS-485 address (0, the panel, always answers;
+        /// Unknow - a module without a type: no factory blocks, only the ones written to it)
+        /// </summary>
+        public void AddModule(int addr, MirevelDeviceTyp typ = MirevelDeviceTyp.Unknow) { lock (_state) _modules[addr] = typ; }
 
-        public byte[] GetBlock(int addr, DeviceBlockBaseTyp typ)
+        /// <summary>A module given as ADDR[:TYPE] (TYPE - a MirevelDeviceTyp name or number)</summary>
+        public static (int Addr, MirevelDeviceTyp Typ) ParseModule(string text)
         {
-            lock (_state) return _blocks.TryGetValue((addr, (int)typ), out byte[] b) ? (byte[])b.Clone() : null;
+            string[] parts = text.Split(':');
+            return (int.Parse(parts[0]), parts.Length > 1 ? Enum.Parse<MirevelDeviceTyp>(parts[1]) : MirevelDeviceTyp.Unknow);
         }
 
-        public void SetBlock(int addr, DeviceBlockBaseTyp typ, byte[] bytes) { lock (_state) _blocks[(addr, (int)typ)] = (byte[])bytes.Clone(); }
+        /// <summary>The bytes the panel answers for the block (null - it has no such block)</summary>
+        public byte[] GetBlock(int addr, DeviceBlockBaseTyp typ)
+        {
+            lock (_state) return (byte[])BlockBytes(addr, (int)typ)?.Clone();
+        }
+
+        /// <summary>
+        /// The block's bytes (null - the panel has no such block, as firmware without it). A
+        /// version block sets the panel's version (SetVersion) instead.
+        /// </summary>
+        public void SetBlock(int addr, DeviceBlockBaseTyp typ, byte[] bytes)
+        {
+            DeviceBlockVersion version = new DeviceBlockVersion();
+            if (typ == DeviceBlockBaseTyp.Version && version.Write(bytes))
+                SetVersion(version.Hi, version.Lo, version.Lit, version.Base, version.HwRev, version.SwRev);
+            else
+                lock (_state) _blocks[(addr, (int)typ)] = (byte[])bytes?.Clone();
+        }
 
         /// <summary>
         /// Bytes of a diagnostic block (code MirevelDiagBlockTyp) the panel reports; the panel puts
@@ -241,7 +266,10 @@ namespace DeviceStandIn
             ByteList data = new ByteList(request.Data);
             ByteList result = new ByteList();
 
-            if (!_modules.Contains(addr))
+            // An empty slot of a Sibir terminal: the terminal answers the version request itself
+            bool isSlotVersion = _typ == MirevelDeviceTyp.Sibir_100 && (addr == 129 || addr == 130)
+                && cmd == DeviceCmd.ReadBlock && request.Data.Length > 0 && request.Data[0] == (byte)DeviceBlockBaseTyp.Version;
+            if (!_modules.ContainsKey(addr) && !isSlotVersion)
                 return MsrvCommandResult.DevNoAnswer;
 
             // Commands without sign-in
@@ -301,7 +329,8 @@ namespace DeviceStandIn
                         int typ = data.GetByte8();
                         int part = (sbyte)data.GetByte8();
                         int parts = data.GetByte8();
-                        if (!_blocks.TryGetValue((addr, typ), out byte[] bytes))
+                        byte[] bytes = BlockBytes(addr, typ);
+                        if (bytes == null)
                             return MsrvCommandResult.UnknownBlock;
                         answer = ProtoMsrv.GetPart(bytes, part, parts);
                         return MsrvCommandResult.Ok;

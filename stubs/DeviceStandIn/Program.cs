@@ -18,7 +18,9 @@ namespace DeviceStandIn
             "  --password PASS       link password (default: 11111)\n" +
             "  --typ NAME|NUMBER     device type (MirevelDeviceTyp, default: Mirag_DT_03)\n" +
             "  --serial-number N     serial number (default: 1)\n" +
-            "  --module ADDR         an RS-485 module at ADDR (may repeat)";
+            "  --module ADDR[:TYPE]  a module at RS-485 address ADDR (a Sibir slot: 129, 130) of\n" +
+            "                        type TYPE (MirevelDeviceTyp; may repeat)\n" +
+            "It answers the factory configuration of its type until a block is written.";
 
         public static int Main(string[] args)
         {
@@ -28,7 +30,7 @@ namespace DeviceStandIn
             string token = "token";
             int tcpPort = -1, httpPort = -1;
             string serialPath = null;
-            System.Collections.Generic.List<int> modules = new System.Collections.Generic.List<int>();
+            System.Collections.Generic.List<(int Addr, MirevelDeviceTyp Typ)> modules = new System.Collections.Generic.List<(int, MirevelDeviceTyp)>();
 
             try
             {
@@ -44,7 +46,7 @@ namespace DeviceStandIn
                         case "--password": password = value; i++; break;
                         case "--typ": typ = (MirevelDeviceTyp)Enum.Parse(typeof(MirevelDeviceTyp), value); i++; break;
                         case "--serial-number": serial = uint.Parse(value); i++; break;
-                        case "--module": modules.Add(int.Parse(value)); i++; break;
+                        case "--module": modules.Add(PanelStandIn.ParseModule(value)); i++; break;
                         default: Console.WriteLine(USAGE); return args[i] == "--help" ? 0 : 2;
                     }
                 }
@@ -62,8 +64,8 @@ namespace DeviceStandIn
 
             using (PanelStandIn panel = new PanelStandIn(typ, serial, password))
             {
-                foreach (int addr in modules)
-                    panel.AddModule(addr);
+                foreach ((int Addr, MirevelDeviceTyp Typ) module in modules)
+                    panel.AddModule(module.Addr, module.Typ);
                 Console.WriteLine("Panel stand-in: " + typ + ", serial " + serial);
                 if (tcpPort >= 0)
                     Console.WriteLine("TCP 127.0.0.1:" + panel.StartTcp(tcpPort));

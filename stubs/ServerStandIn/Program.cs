@@ -23,6 +23,8 @@ namespace ServerStandIn
             "  --panel TYP:SERIAL:LINKPASS[:GROUP]\n" +
             "                          a guarded object with its panel (MirevelDeviceTyp name or\n" +
             "                          number; may repeat)\n" +
+            "  --module SERIAL:ADDR[:TYPE]\n" +
+            "                          a module of that panel (see the panel stand-in's --module)\n" +
             "  --offline SERIAL        the panel starts offline (may repeat)\n" +
             "While it runs, lines 'online SERIAL' and 'offline SERIAL' change a panel's state.";
 
@@ -34,6 +36,7 @@ namespace ServerStandIn
             List<(int Id, string Name)> groups = new List<(int, string)>();
             List<(MirevelDeviceTyp Typ, uint Serial, string Pass, int Group)> panels = new List<(MirevelDeviceTyp, uint, string, int)>();
             HashSet<uint> offline = new HashSet<uint>();
+            List<(uint Serial, (int Addr, MirevelDeviceTyp Typ) Module)> modules = new List<(uint, (int, MirevelDeviceTyp))>();
 
             try
             {
@@ -68,6 +71,13 @@ namespace ServerStandIn
                                 i++;
                                 break;
                             }
+                        case "--module":
+                            {
+                                string[] parts = value.Split(':', 2);
+                                modules.Add((uint.Parse(parts[0]), PanelStandIn.ParseModule(parts[1])));
+                                i++;
+                                break;
+                            }
                         case "--offline": offline.Add(uint.Parse(value)); i++; break;
                         default: Console.WriteLine(USAGE); return args[i] == "--help" ? 0 : 2;
                     }
@@ -94,6 +104,8 @@ namespace ServerStandIn
                 {
                     PanelStandIn panel = new PanelStandIn(p.Typ, p.Serial, p.Pass);
                     standIns.Add(panel);
+                    foreach ((uint Serial, (int Addr, MirevelDeviceTyp Typ) Module) m in modules.FindAll(m => m.Serial == p.Serial))
+                        panel.AddModule(m.Module.Addr, m.Module.Typ);
                     server.AddObject(objectId, p.Group, "Объект " + objectId, "", panel, !offline.Contains(p.Serial));
                     Console.WriteLine("Panel " + p.Typ + ", serial " + p.Serial + (offline.Contains(p.Serial) ? ", offline" : ", online"));
                     objectId++;

@@ -201,6 +201,7 @@ namespace DriveConfigurator.Tests
                 // The panel has every block but the tracker's
                 foreach (DeviceBlockBase block in onPanel.Blocks.Where(b => b.Typ != DeviceBlockBaseTyp.SibTrack))
                     panel.SetBlock(0, block.Typ, block.Read());
+                panel.SetBlock(0, DeviceBlockBaseTyp.SibTrack, null);
                 MirevelDeviceModel model = new MirevelDeviceModel(MirevelDeviceTyp.Sibir_100, SERIAL);
                 model.Config.BlockSibTactic.TimeOn = 45;
 
