@@ -178,11 +178,11 @@ namespace DriveConfigurator
 		{
 			// The point count is kept identical in all four blocks, and block 0's copy is the one
 			// read.
-			ushort nPoints = _cbCalib[0].PointsCount;
 			MirevelDeviceModel	model = Model;
 			if (model == null) {
 				return;
 			}
+			ushort nPoints = _cbCalib[0].PointsCount;
 
 			if (nPoints < _maxCalibPoints) {
 				int		blockIdx;
@@ -226,11 +226,11 @@ namespace DriveConfigurator
 		//-----------------------------------------------------------
 		private void PART_buttonDelete_Click(object sender, RoutedEventArgs e)
 		{
-			ushort nPoints = _cbCalib[0].PointsCount;
 			MirevelDeviceModel	model = Model;
 			if (model == null) {
 				return;
 			}
+			ushort nPoints = _cbCalib[0].PointsCount;
 
 			if (nPoints > 0) {
 				this.OnDeleteSelectedPoint(model, nPoints);
