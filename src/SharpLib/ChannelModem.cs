@@ -195,7 +195,7 @@ namespace SharpLib
             if (com != null) com.SerialPort.DtrEnable = false;
             System.Threading.Thread.Sleep(200);
             // Hang-up command sent with DTR still low, after a short settle delay.
-            if (ModemTalk("ath0", ref modemReply, 1, "ok") && !modemReply.ToLower().Contains("ok"))
+            if (!ModemTalk("ath0", ref modemReply, 1, "ok"))
             {
                 trace_ERROR("Ошибка разрыва соединения: " + modemReply);
                 ModemTalk("ath0", ref modemReply, 1, "ok"); // Вторичная команда разрыва
