@@ -164,6 +164,10 @@ namespace SharpLib.Charting
     public Color ToArgb()
     {
 			var h = this.hue % 360.0;
+			if (h < 0)
+			{
+				h = (h + 360.0) % 360.0;
+			}
 			double r = 0;
 			double g = 0;
 			double b = 0;
