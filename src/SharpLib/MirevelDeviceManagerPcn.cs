@@ -1198,7 +1198,7 @@ bool ThrPcnRpc_GetObjectListMD()
 				// of the buffer.
 				loaded++;
 				// Проверяем - все ли объекты мы считали
-				if (loaded == dwObjectSize)
+				if (loaded == readSize)
 					break;
 				}
 			else

@@ -312,7 +312,7 @@ namespace ServerStandIn
                     {
                         List<ServerObject> objects = Objects();
                         Records records = new Records();
-                        records.Int32(objects.Count);
+                        records.Int32(16);
                         records.Int32(objects.Count);
                         foreach (ServerObject obj in objects)
                         {

@@ -63,10 +63,11 @@ namespace DriveConfigurator.Tests
             bool isStates = prot.PcnVersion >= 0x00020002 && !prot.IsBeforeVersionDecrease;
             MjgsPacket packet = prot.MjgsSendPacketGetAnswer(isStates ? 168 : 100, null, 0, 0);
             Assert.NotNull(packet);
-            int index = 0, count = 0, total = 0;
+            int index = 0, count = 0;
             Assert.True(MS_Base.LoadBytes_Int32(packet._pData, ref index, ref count));
+            // The 168 answer leads with its record length, then the count
             if (isStates)
-                Assert.True(MS_Base.LoadBytes_Int32(packet._pData, ref index, ref total));
+                Assert.True(MS_Base.LoadBytes_Int32(packet._pData, ref index, ref count));
             for (int i = 0; i < count; i++)
             {
                 MD_ObjectData obj = new MD_ObjectData();
