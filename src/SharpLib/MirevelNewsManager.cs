@@ -148,7 +148,7 @@ namespace SharpLib
             }
             // Each row must hold a date cell with a span, a category cell and a body cell with a
             // paragraph and an id attribute; a missing part aborts the whole parse.
-            while (pos < table.Length)
+            while (table.IndexOf("<tr", pos) >= 0)
             {
                 string data = ExtractTag("tr", table, ref pos);
                 if (data == null) return false;
@@ -215,8 +215,8 @@ namespace SharpLib
             // makes the whole parse fail.
             if (_endTag <= _endAngle + endAngle.Length) return null;
 
-            // The extra 1 skips one character after the closing tag; the next search starts there.
-            pos = _endTag + endTag.Length + 1;
+            // The next search starts right after the closing tag.
+            pos = _endTag + endTag.Length;
             return html.Substring(_endAngle + endAngle.Length, _endTag - (_endAngle + endAngle.Length));
         }
     }

@@ -90,6 +90,12 @@ namespace DriveConfigurator.Tests
             Assert.False(manager.IsHaveSeen(SIBIR, 4));
             manager.InitIndex(SIBIR);
             Assert.Equal(2, manager.Search(SIBIR).ItemIndex);
+
+            // The same page with each tag right after the last one, its rows closed by </tbody>
+            string compact = Page(ROW_3, ROW_2, ROW_1).Replace("\n", "").Replace("</table>", "</tbody></table>");
+            Assert.True(manager.Convert(compact));
+            Assert.Equal(new uint[] { 2, 3 }, Ids(manager, SIBIR));
+            Assert.Equal("Версия 1", manager.Search(MIRAG).Items[0].Html);
         }
 
         [Fact]
