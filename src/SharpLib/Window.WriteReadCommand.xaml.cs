@@ -408,7 +408,7 @@ namespace SharpLib
         {
             if (e.Key == Key.Enter)
             {
-                DialogResult = true;
+                OkClick(sender, e);
             }
         }
 
