@@ -283,9 +283,9 @@ namespace SharpLib
                     {
                         // Address and name are written directly to the block, bypassing the
                         // property setters, so the change notifications below are raised by hand.
-                        _model.Config.BlockBluetooth.BlueAdr = window.SelectedBluetoothId.MAC;
-                        _model.Config.BlockBluetooth.BlueName = window.SelectedBluetoothId.BTName;
-                        _model.Config.BlockBluetooth.IsDirty = true;
+                        model.Config.BlockBluetooth.BlueAdr = window.SelectedBluetoothId.MAC;
+                        model.Config.BlockBluetooth.BlueName = window.SelectedBluetoothId.BTName;
+                        model.Config.BlockBluetooth.IsDirty = true;
 
                         OnPropertyChanged("BlueName");
                         OnPropertyChanged("BlueMac");
