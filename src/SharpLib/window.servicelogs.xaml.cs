@@ -426,9 +426,14 @@ namespace SharpLib
             pr.Text = "";
             if (pr.ShowDialog() == true)
             {
-                // Only invalid file-name characters at the ends are trimmed; ones inside the name
-                // remain.
+                // Invalid file-name characters at the ends are trimmed; a name with such characters
+                // inside is refused.
                 string name = pr.Text.Trim(Path.GetInvalidFileNameChars());
+                if (name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+                {
+                    WindowMessageBox.ShowError("Имя содержит недопустимые символы, добавление отменено");
+                    return;
+                }
                 // Проверяем длину имени.
                 if (name.Length == 0)
                 {

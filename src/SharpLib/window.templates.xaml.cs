@@ -196,10 +196,15 @@ namespace SharpLib
             bool? qResult = wPromt.ShowDialog();
             if (qResult == true)
             {
-                // Trim only strips invalid file-name characters from both ends. Such characters in
-                // the middle of the name are kept.
+                // Invalid file-name characters at the ends are trimmed; a name with such characters
+                // inside is refused.
                 string text = wPromt.Text.Trim(
                             System.IO.Path.GetInvalidFileNameChars());
+                if (text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
+                {
+                    WindowMessageBox.ShowError("Имя содержит недопустимые символы, добавление отменено");
+                    return;
+                }
 
                 if (text.Length == 0)
                 {
