@@ -721,7 +721,7 @@ namespace SharpLib
                                     }
                                     else
                                     {
-                                        MirevelDiagBlockBase diagBlockBase = _model.Diag.BlockShls;
+                                        MirevelDiagBlockBase diagBlockBase = model.Diag.BlockShls;
                                         result = _device.ReadDiag(Rs485Adr, ref diagBlockBase, -1);
                                     }
                                 }
@@ -744,7 +744,7 @@ namespace SharpLib
                                     }
                                     else
                                     {
-                                        MirevelDiagBlockBase diagBlockBase = _model.Diag.BlockOutputs;
+                                        MirevelDiagBlockBase diagBlockBase = model.Diag.BlockOutputs;
                                         result = _device.ReadDiag(Rs485Adr, ref diagBlockBase, -1);
                                     }
                                 }
