@@ -547,11 +547,11 @@ namespace DriveConfigurator
                 // The list is single-select, so only the first item matters.
                 In2ViewModel vm = vms[0];
                 int cnt_in = model.Typ == SharpLib.MirevelDeviceTyp.Mirag_DT_02 || model.Typ == SharpLib.MirevelDeviceTyp.Mirag_DT_03 ? 2 : 4;
-                int etlem_index;
+                int telem_index;
                 if (vm.Index > cnt_in)
-                    etlem_index = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x65, (byte)vm.Index);
+                    telem_index = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x65, (byte)vm.Index);
                 else
-                    etlem_index = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x66, (byte)vm.Index);
+                    telem_index = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x66, (byte)vm.Index);
 
 
 
@@ -561,10 +561,10 @@ namespace DriveConfigurator
                 PART_telemFilterControl.TelemChannel = -1;
                 PART_telemFilterControl.Model = null;
 
-                if (etlem_index >= 0)
+                if (telem_index >= 0)
                 {
                     PART_telemFilterControl.InIndex = vm.Index;
-                    PART_telemFilterControl.TelemChannel = etlem_index;
+                    PART_telemFilterControl.TelemChannel = telem_index;
                     PART_telemFilterControl.Model = model;
                 }
             }

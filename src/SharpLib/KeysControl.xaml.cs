@@ -123,21 +123,21 @@ namespace SharpLib
 		{
 			// The selection is copied into a list so it is not read as a live collection while
 			// rows are cleared.
-			List<KeysViewModel> hiddens = new List<KeysViewModel>();
+			List<KeysViewModel> keysToClear = new List<KeysViewModel>();
 			foreach (KeysViewModel model in PART_listViewRazdelKeys.SelectedItems)
 			{
-				hiddens.Add(model);
+				keysToClear.Add(model);
 			}
 			MessageBoxResult messageBoxResult = MessageBoxResult.No;
 			// With no selection the whole visible list is cleared, only after the user confirms.
-			if (hiddens.Count > 0)
+			if (keysToClear.Count > 0)
 			{
 				if (this.Model == null)
 				{
 					WindowMessageBox.ShowError("Не выбрано устройство");
 					return;
 				}
-				if (hiddens.Count > 1)
+				if (keysToClear.Count > 1)
 				{
 					messageBoxResult = WindowMessageBox.ShowQuestion("Очистить ключи?");
 				}
@@ -152,23 +152,23 @@ namespace SharpLib
 				messageBoxResult = WindowMessageBox.ShowQuestion("Очистить все ключи?\n\nДля очистки одного или нескольких ключей сделайте выбор из списка удерживая Shift или Ctrl, затем нажмите 'Очистить'. Ctrl+A выбрать все.");
 				if (messageBoxResult == MessageBoxResult.Yes)
 				{
-					foreach (KeysViewModel deviceView in _razdelKeysViewModelColl)
+					foreach (KeysViewModel keyView in _razdelKeysViewModelColl)
 					{
-						hiddens.Add(deviceView);
+						keysToClear.Add(keyView);
 					}
 				}
 			}
 			if (messageBoxResult == MessageBoxResult.Yes)
 			{
-				for (int i = 0; i < hiddens.Count; i++)
+				for (int i = 0; i < keysToClear.Count; i++)
 				{
-					hiddens[i].KeyText = "";
-					hiddens[i].KeyOwner = "";
+					keysToClear[i].KeyText = "";
+					keysToClear[i].KeyOwner = "";
 					// RazdelItems currently always returns an empty list, so this branch does not
 					// run.
-					if (hiddens[i].RazdelItems.Count > 0)
+					if (keysToClear[i].RazdelItems.Count > 0)
 					{
-						hiddens[i].RazdelItemSelected = hiddens[i].RazdelItems[0];
+						keysToClear[i].RazdelItemSelected = keysToClear[i].RazdelItems[0];
 					}
 				}
 				Refresh();

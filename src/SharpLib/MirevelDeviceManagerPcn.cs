@@ -1221,11 +1221,11 @@ bool ThrPcnRpc_GetObjectListMD()
 
 		// Для извлечения данных
 		int index				= 0;
-		int dwObjectSize		= 0;
-		int readSize			= 0;
+		int objectCount			= 0;
+		int loaded				= 0;
 
 		// Читаем количество всех объектов
-		if (!MS_Base.LoadBytes_Int32(packetIn._pData, ref index, ref dwObjectSize))
+		if (!MS_Base.LoadBytes_Int32(packetIn._pData, ref index, ref objectCount))
 			return false;
 
 		// Перебираем объекты
@@ -1238,10 +1238,10 @@ bool ThrPcnRpc_GetObjectListMD()
 				{
 				// Добавляем объект в список
 				_listObjectDataMD.Add(devData);
-				// readSize starts at 0 here and counts loaded objects.
-				readSize++;
+				// loaded starts at 0 here and counts loaded objects.
+				loaded++;
 				// Проверяем - все ли объекты мы считали
-				if (readSize == dwObjectSize)
+				if (loaded == objectCount)
 					break;
 				}
 			else

@@ -2024,34 +2024,34 @@ namespace SharpLib
             string taskQueueNums = "";
             string taskActiveNums = "";
             string comment = "";
-            foreach (MirevelDeviceTask taskIdx in this.TaskCollOrdered)
+            foreach (MirevelDeviceTask task in this.TaskCollOrdered)
             {
-                if (taskIdx.TaskIsEnabled)
+                if (task.TaskIsEnabled)
                 {
                     isTasksEnabled = true;
-                    if (taskIdx.TaskError == 1)
+                    if (task.TaskError == 1)
                     {
                         if (taskOkNums != "")
                         {
                             taskOkNums += ",";
                         }
-                        taskOkNums += (taskIdx.TaskIndex + 1).ToString();
+                        taskOkNums += (task.TaskIndex + 1).ToString();
                     }
-                    else if (taskIdx.TaskError < 0)
+                    else if (task.TaskError < 0)
                     {
                         if (taskErrNums != "")
                         {
                             taskErrNums += ",";
                         }
-                        taskErrNums += (taskIdx.TaskIndex + 1).ToString();
+                        taskErrNums += (task.TaskIndex + 1).ToString();
                     }
-                    else if (taskIdx.TaskActiveState != MirevelDeviceTaskActiveState.NotActive)
+                    else if (task.TaskActiveState != MirevelDeviceTaskActiveState.NotActive)
                     {
                         if (taskActiveNums != "")
                         {
                             taskActiveNums += ",";
                         }
-                        taskActiveNums += (taskIdx.TaskIndex + 1).ToString();
+                        taskActiveNums += (task.TaskIndex + 1).ToString();
                     }
                     else
                     {
@@ -2059,7 +2059,7 @@ namespace SharpLib
                         {
                             taskQueueNums += ",";
                         }
-                        taskQueueNums += (taskIdx.TaskIndex + 1).ToString();
+                        taskQueueNums += (task.TaskIndex + 1).ToString();
                     }
                 }
             }

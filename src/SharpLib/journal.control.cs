@@ -87,7 +87,7 @@ namespace SharpLib
             DataContext = null;
             if (model != null)
             {
-                bool flagHidden = false;
+                bool showGps = false;
                 // GPS is shown only for these device types with the journal named "Рабочие записи"
                 // or "Телеметрия"; any other case hides it.
                 if(model.Typ == MirevelDeviceTyp.Mirag_DT_01 || model.Typ == MirevelDeviceTyp.Mirag_DT_02 || model.Typ == MirevelDeviceTyp.Mirag_DT_03)
@@ -96,12 +96,12 @@ namespace SharpLib
                     {
                         if (model.JournalTyp.Name == "Рабочие записи" || model.JournalTyp.Name == "Телеметрия")
                         {
-                            flagHidden = true;
+                            showGps = true;
                         }
                     }
                 }
 
-                if (flagHidden == true)
+                if (showGps == true)
                 {
                     // Inserts only while the column is held, so repeated calls never add it twice.
                     if (_gvcHiddenGps != null) // if already shown - skip
