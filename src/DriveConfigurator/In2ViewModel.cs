@@ -223,7 +223,7 @@ namespace DriveConfigurator
                 }
                 if (_model.Config.BlockIns != null)
                 {
-                    _model.Config.BlockIns.Ins[_index].InInvert = (byte)(value ? (byte)1 : (byte)0);
+                    _model.Config.BlockIns.Ins[_index].InInvert = value ? (byte)1 : (byte)0;
                     _model.Config.BlockIns.IsDirty = true;
                 }
             }

@@ -174,7 +174,7 @@ namespace DriveConfigurator
                 }
                 if (_model.Config.BlockOutputs != null)
                 {
-                    _model.Config.BlockOutputs.Outputs[_index].Invert = (byte)(value ? (byte)1 : (byte)0);
+                    _model.Config.BlockOutputs.Outputs[_index].Invert = value ? (byte)1 : (byte)0;
                     _model.Config.BlockOutputs.IsDirty = true;
                 }
             }

@@ -354,7 +354,7 @@ namespace SharpLib
             if (state == true)
                 return (Double)1;
             else
-                return (Double)0.3;
+                return 0.3;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -384,7 +384,7 @@ namespace SharpLib
             if (state == param)
                 return (Double)1;
             else
-                return (Double)0.3;
+                return 0.3;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -395,7 +395,7 @@ namespace SharpLib
             // Full opacity selects the button's own policy. Any other opacity falls back to One,
             // not to the previous value.
             if (val == 1)
-                return (MirevelShlPolicy)param;
+                return param;
             else
                 return MirevelShlPolicy.One;
         }

@@ -107,9 +107,9 @@ namespace SharpLib
                     };
                     // A slot offers only Ethernet and Telecom and falls back to Ethernet when
                     // nothing is saved.
-                    stiSel = (StiType) (model.TreeStructure.StiTypeSavedForSlot != StiType.Unknown
-                                            ? model.TreeStructure.StiTypeSavedForSlot
-                                            : StiType.Ethernet);
+                    stiSel = (model.TreeStructure.StiTypeSavedForSlot != StiType.Unknown
+                                  ? model.TreeStructure.StiTypeSavedForSlot
+                                  : StiType.Ethernet);
                 }
                 else if (NotifyTypе == NotifyTyp.Module)
                 {

@@ -23,7 +23,7 @@ namespace SharpLib
 
 		public object SelectedValue
 		{
-			get { return (object)GetValue(SelectedValueProperty); }
+			get { return GetValue(SelectedValueProperty); }
 			set
 			{
 				SetValue(SelectedValueProperty, value);

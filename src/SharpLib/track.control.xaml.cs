@@ -633,9 +633,9 @@ namespace SharpLib
                 // The stored value is shown as a plain number so it matches the strings in
                 // TimeStartItems.
                 if (t.Config.BlockSibTrack != null)
-                    return ((UInt16)t.Config.BlockSibTrack.TimeStart).ToString();
+                    return t.Config.BlockSibTrack.TimeStart.ToString();
                 if (t.Config.BlockSibTrack2 != null)
-                    return ((UInt16)t.Config.BlockSibTrack2.TimeStart).ToString();
+                    return t.Config.BlockSibTrack2.TimeStart.ToString();
                 return "";
             }
             set

@@ -16,7 +16,7 @@ namespace SharpLib
     {
 
         public static readonly DependencyProperty StatusProperty = DependencyProperty.Register("Status", typeof(string), typeof(WindowWriteReadBase), new PropertyMetadata(""));
-        public static readonly DependencyProperty ProgressProperty = DependencyProperty.Register("Progress", typeof(double), typeof(WindowWriteReadBase), new PropertyMetadata((double)0d));
+        public static readonly DependencyProperty ProgressProperty = DependencyProperty.Register("Progress", typeof(double), typeof(WindowWriteReadBase), new PropertyMetadata(0d));
         public static readonly DependencyProperty ResultProperty = DependencyProperty.Register("Result", typeof(string), typeof(WindowWriteReadBase), new PropertyMetadata(""));
 
         private DeviceBaseOperation _oper;

@@ -20,7 +20,7 @@ namespace SharpLib
 		int _adrTarget;
 		string _descOverride;
 
-		public static readonly DependencyProperty StatusProperty = DependencyProperty.Register ( "Status", typeof(string), typeof(WindowWriteSbin), new PropertyMetadata((string)"") );
+		public static readonly DependencyProperty StatusProperty = DependencyProperty.Register ( "Status", typeof(string), typeof(WindowWriteSbin), new PropertyMetadata("") );
 		public string Status
 		{
 			get { return (string)GetValue(StatusProperty); }
@@ -35,7 +35,7 @@ namespace SharpLib
 		}
 
 
-		public static readonly DependencyProperty ResultProperty = DependencyProperty.Register ( "Result", typeof(string), typeof(WindowWriteSbin), new PropertyMetadata((string)"") );
+		public static readonly DependencyProperty ResultProperty = DependencyProperty.Register ( "Result", typeof(string), typeof(WindowWriteSbin), new PropertyMetadata("") );
 		public string Result
 		{
 			get { return (string)GetValue(ResultProperty); }

@@ -169,7 +169,7 @@ namespace DriveConfigurator.Tests
             track.Mode = SibTrackMode.Fixed;
             track.FixedTime = (ushort)Enum.GetValues(typeof(SibFixedTime)).Cast<SibFixedTime>().First(t => t.ToText() == fixedTime.ToText());
             track.TimeStop = (ushort)Enum.GetValues(typeof(SibTimeStop)).Cast<SibTimeStop>().First(t => t.ToText() == timeStop.ToText());
-            track.FactorA = (byte)37;
+            track.FactorA = 37;
             track.TimeStart = "15".ToUInt16Ex();
             track.SpeedStart = "12".ToByteEx();
             track.PDOPStart = "2,5".ToFloatEx();
@@ -183,7 +183,7 @@ namespace DriveConfigurator.Tests
             Assert.Equal(SibTrackMode.Fixed, reread.Mode);
             Assert.Equal(fixedTime.ToText(), ((SibFixedTime)reread.FixedTime).ToText());
             Assert.Equal(timeStop.ToText(), ((SibTimeStop)reread.TimeStop).ToText());
-            Assert.Equal("15", ((UInt16)reread.TimeStart).ToString());
+            Assert.Equal("15", reread.TimeStart.ToString());
             Assert.Equal("12", reread.SpeedStart.ToString());
             Assert.Equal("2,5", reread.PDOPStart.ToString("F1").Replace(".", ","));
             Assert.Equal("50,0", reread.HDOPStart.ToString("F1").Replace(".", ","));
