@@ -547,7 +547,7 @@ namespace DriveConfigurator
                             }
                             // The notifications control is told whether it serves a device or a
                             // module, because the same control is used for both.
-                            PART_stiNotifyControl.NotifyTypе = NotifyTyp.Device;
+                            PART_stiNotifyControl.NotifyTyp = NotifyTyp.Device;
                             PART_stiNotifyControl.Model = stiModel;
                             PART_tabStiNotify.Visibility = Visibility.Visible;
                         }
@@ -785,7 +785,7 @@ namespace DriveConfigurator
                         }
                         // Here the notifications control is switched to module mode and bound to
                         // the module model, not to the terminal.
-                        PART_stiNotifyControl.NotifyTypе = NotifyTyp.Module;
+                        PART_stiNotifyControl.NotifyTyp = NotifyTyp.Module;
                         PART_stiNotifyControl.Model = module;
                         PART_tabStiNotify.Visibility = Visibility.Visible;
 

@@ -44,7 +44,7 @@ namespace SharpLib
         /// <summary>
         /// Тип оповещения
         /// </summary>
-        public NotifyTyp NotifyTypе { get; set; }
+        public NotifyTyp NotifyTyp { get; set; }
         #endregion
 
         #region Ctor
@@ -65,9 +65,9 @@ namespace SharpLib
         /// </summary>
         public NotifyControl()
         {
-            // NotifyTypе is read only inside SetModel, so it must be set before Model is assigned;
+            // NotifyTyp is read only inside SetModel, so it must be set before Model is assigned;
             // changing it later takes effect only on the next Model change.
-            NotifyTypе = NotifyTyp.Device;
+            NotifyTyp = NotifyTyp.Device;
             InitializeComponent();
             _stiConnectViewModelColl = new ObservableCollection<NotifyConnectViewModel>();
         }
@@ -98,7 +98,7 @@ namespace SharpLib
             {
                 List<StiType> lst;
                 StiType stiSel;
-                if (NotifyTypе == NotifyTyp.Slot)
+                if (NotifyTyp == NotifyTyp.Slot)
                 {
                     lst = new List<StiType>
                     {
@@ -111,7 +111,7 @@ namespace SharpLib
                                   ? model.TreeStructure.StiTypeSavedForSlot
                                   : StiType.Ethernet);
                 }
-                else if (NotifyTypе == NotifyTyp.Module)
+                else if (NotifyTyp == NotifyTyp.Module)
                 {
                     lst = new List<StiType>
                           {
@@ -197,7 +197,7 @@ namespace SharpLib
                     if (vievModel != null)
                     {
                         // Exactly one entry, the one equal to stiSel, is passed as checked.
-                        vievModel.ApplyViewModel(idx, model, NotifyTypе, item == stiSel);
+                        vievModel.ApplyViewModel(idx, model, NotifyTyp, item == stiSel);
                         idx++;
                         _stiConnectViewModelColl.Add(vievModel);
                     }
