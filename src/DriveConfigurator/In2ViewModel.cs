@@ -264,9 +264,9 @@ namespace DriveConfigurator
                     int kor = (_model.Typ == MirevelDeviceTyp.Mirag_DT_02) || (_model.Typ == MirevelDeviceTyp.Mirag_DT_03) ? 2 : 4;
                     int index;
                     if (_index > kor)
-                        index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(101, (byte)_index);
+                        index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Ins2, (byte)_index);
                     else
-                        index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(102, (byte)_index);
+                        index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Ins1, (byte)_index);
                     // A negative index means the input has no telemetry channel, so the flag reads
                     // as off.
                     return index >= 0;
@@ -284,9 +284,9 @@ namespace DriveConfigurator
                     {
                         int kor = (_model.Typ == MirevelDeviceTyp.Mirag_DT_02) || (_model.Typ == MirevelDeviceTyp.Mirag_DT_03) ? 2 : 4;
                         if (_index > kor)
-                            index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexSet(101, (byte)_index);
+                            index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexSet((byte)BlockSibTelem2.InputGroup.Ins2, (byte)_index);
                         else
-                            index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexSet(102, (byte)_index);
+                            index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexSet((byte)BlockSibTelem2.InputGroup.Ins1, (byte)_index);
                         // A negative result means no free telemetry channel was left; the user is
                         // told the limit is 15 and nothing is marked dirty.
                         if (index < 0)
@@ -300,9 +300,9 @@ namespace DriveConfigurator
                     {
                         int kor = (_model.Typ == MirevelDeviceTyp.Mirag_DT_02) || (_model.Typ == MirevelDeviceTyp.Mirag_DT_03) ? 2 : 4;
                         if (_index > kor)
-                            index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(101, (byte)_index);
+                            index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Ins2, (byte)_index);
                         else
-                            index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(102, (byte)_index);
+                            index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Ins1, (byte)_index);
                         // Switching telemetry off resets the channel and the filter and event
                         // entries at the same index, so all three tables stay in step.
                         if (index >= 0)
@@ -348,9 +348,9 @@ namespace DriveConfigurator
                             int kor = (_model.Typ == MirevelDeviceTyp.Mirag_DT_02) || (_model.Typ == MirevelDeviceTyp.Mirag_DT_03) ? 2 : 4;
                             int index;
                             if (_index > kor)
-                                index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(101, (byte)_index);
+                                index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Ins2, (byte)_index);
                             else
-                                index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(102, (byte)_index);
+                                index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Ins1, (byte)_index);
                             if (index >= 0)
                             {
                                 // Event filters are not reset here, unlike in the FlagTelemetry

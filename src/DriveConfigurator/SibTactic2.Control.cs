@@ -549,9 +549,9 @@ namespace DriveConfigurator
                 int cnt_in = model.Typ == SharpLib.MirevelDeviceTyp.Mirag_DT_02 || model.Typ == SharpLib.MirevelDeviceTyp.Mirag_DT_03 ? 2 : 4;
                 int telem_index;
                 if (vm.Index > cnt_in)
-                    telem_index = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x65, (byte)vm.Index);
+                    telem_index = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)SharpLib.BlockSibTelem2.InputGroup.Ins2, (byte)vm.Index);
                 else
-                    telem_index = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x66, (byte)vm.Index);
+                    telem_index = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)SharpLib.BlockSibTelem2.InputGroup.Ins1, (byte)vm.Index);
 
 
 

@@ -412,7 +412,7 @@ namespace SharpLib
                         // is disabled.
                         if (this.Model.Config.BlockSibTelem2Channels != null) // удалить телеметрию
                         {
-                            int iChan = this.Model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x6A, (byte)(listLlsSensors[i].Index * 2));
+                            int iChan = this.Model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Lls, (byte)(listLlsSensors[i].Index * 2));
                             if (iChan >= 0)
                             {
                                 this.Model.Config.BlockSibTelem2Channels.TelemChannels[iChan].Factory();
@@ -423,7 +423,7 @@ namespace SharpLib
                                     this.Model.Config.BlockSibTelem2.IsDirty = true;
                                 }
                             }
-                            iChan = this.Model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x6A, (byte)(listLlsSensors[i].Index * 2 + 1));
+                            iChan = this.Model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Lls, (byte)(listLlsSensors[i].Index * 2 + 1));
                             if (iChan >= 0)
                             {
                                 this.Model.Config.BlockSibTelem2Channels.TelemChannels[iChan].Factory();
@@ -478,9 +478,9 @@ namespace SharpLib
                 // Only the first selected sensor is reported. Its fuel channel is preferred and
                 // its temperature channel is used as a fallback; -1 is passed if it has neither.
                 int iLLSChannel = listLlsSensors[0].Index;
-                int iChan = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x6A, (byte)(iLLSChannel * 2));
+                int iChan = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Lls, (byte)(iLLSChannel * 2));
                 if(iChan < 0)
-                    iChan = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x6A, (byte)(iLLSChannel * 2 + 1));
+                    iChan = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Lls, (byte)(iLLSChannel * 2 + 1));
                 this.CallbackTelemetrySelectionChanged(model, iChan);
             }
         }

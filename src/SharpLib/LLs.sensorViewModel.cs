@@ -67,10 +67,10 @@ namespace SharpLib
                 {
                     // Fuel level takes priority if both channels are somehow set, since the setter
                     // keeps at most one of them.
-                    int index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x6A, (byte)(_index * 2));
+                    int index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Lls, (byte)(_index * 2));
                     if (index >= 0)
                         return TelemLlsType.FuelLevel.ToText();
-                    index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x6A, (byte)(_index * 2 + 1));
+                    index = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Lls, (byte)(_index * 2 + 1));
                     if (index >= 0)
                         return TelemLlsType.Temperature.ToText();
                 }
@@ -82,7 +82,7 @@ namespace SharpLib
                 // sensor never sends both. Choosing None just leaves both cleared.
                 if (value != null && _model != null && _model.Config.BlockSibTelem2Channels != null)
                 {
-                    int iChan = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x6A, (byte)(_index * 2));
+                    int iChan = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Lls, (byte)(_index * 2));
                     if (iChan >= 0)
                     {
                         _model.Config.BlockSibTelem2Channels.TelemChannels[iChan].Factory();
@@ -93,7 +93,7 @@ namespace SharpLib
                             _model.Config.BlockSibTelem2.IsDirty = true;
                         }
                     }
-                    iChan = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(0x6A, (byte)(_index * 2 + 1));
+                    iChan = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Lls, (byte)(_index * 2 + 1));
                     if (iChan >= 0)
                     {
                         _model.Config.BlockSibTelem2Channels.TelemChannels[iChan].Factory();
@@ -107,7 +107,7 @@ namespace SharpLib
 
                     if (value == TelemLlsType.FuelLevel.ToText())
                     {
-                        iChan = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexSet(0x6A, (byte)(_index * 2));
+                        iChan = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexSet((byte)BlockSibTelem2.InputGroup.Lls, (byte)(_index * 2));
                         if (iChan < 0)
                         {
                            // Telemetry channel slots are shared across the whole device. A failed
@@ -121,7 +121,7 @@ namespace SharpLib
                     else
                     if (value == TelemLlsType.Temperature.ToText())
                     {
-                        iChan = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexSet(0x6A, (byte)(_index * 2 + 1));
+                        iChan = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexSet((byte)BlockSibTelem2.InputGroup.Lls, (byte)(_index * 2 + 1));
                         if (iChan < 0)
                         {
                             WindowMessageBox.ShowError("Контроль телеметрии допускается максимум по 15 параметрам");

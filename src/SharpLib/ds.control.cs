@@ -292,7 +292,7 @@ namespace SharpLib
                             // Channel type 30 is the one this control uses for temperature
                             // sensors; the channel and its filter at the same index are reset
                             // together.
-                            int idx = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(30, (byte)removeList[i].Index);
+                            int idx = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Ds18, (byte)removeList[i].Index);
                             if (idx >= 0)
                             {
                                 _model.Config.BlockSibTelem2Channels.TelemChannels[idx].Factory();
@@ -354,7 +354,7 @@ namespace SharpLib
             {
                 if (CallbackTelemetrySelectionChanged != null)
                 {
-                    int idx = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(30, (byte)coll[0].Index);
+                    int idx = model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Ds18, (byte)coll[0].Index);
                     CallbackTelemetrySelectionChanged(model, idx);
                 }
             }

@@ -43,7 +43,7 @@ namespace SharpLib
                 {
                     return false;
                 }
-                int idx = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(30, (byte)_index);
+                int idx = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Ds18, (byte)_index);
                 return idx >= 0;
             }
             set
@@ -54,7 +54,7 @@ namespace SharpLib
                     {
                         // A negative result means no free telemetry channel; the message states
                         // the limit of 15.
-                        if(_model.Config.BlockSibTelem2Channels.TelemetryChannelIndexSet(30, (byte)_index) < 0)
+                        if(_model.Config.BlockSibTelem2Channels.TelemetryChannelIndexSet((byte)BlockSibTelem2.InputGroup.Ds18, (byte)_index) < 0)
                         {
                             WindowMessageBox.ShowError("Контроль телеметрии допускается максимум по 15 параметрам");
                         }
@@ -67,7 +67,7 @@ namespace SharpLib
                     {
                         // Unchecking resets the channel and the filter at the same index, matching
                         // sensor removal in the control.
-                        int idx = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet(30, (byte)_index);
+                        int idx = _model.Config.BlockSibTelem2Channels.TelemetryChannelIndexGet((byte)BlockSibTelem2.InputGroup.Ds18, (byte)_index);
                         if (idx >= 0)
                         {
                             _model.Config.BlockSibTelem2Channels.TelemChannels[idx].Factory();

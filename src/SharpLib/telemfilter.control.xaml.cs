@@ -56,11 +56,11 @@ namespace SharpLib
                 if (_model != null && _model.Config.BlockSibTelem2Channels != null && TelemChannel >= 0 && TelemChannel < _chMax)
                 {
                     MirevelTelemChannel telemChannel = _model.Config.BlockSibTelem2Channels.TelemChannels[TelemChannel];
-                    if (telemChannel.IndexGroup == 1 && telemChannel.IndexChannel == 0)
+                    if (telemChannel.IndexGroup == (byte)BlockSibTelem2.InputGroup.Power && telemChannel.IndexChannel == (byte)TelemetryChannelIndex.Power4)
                     {
                         return false;
                     }
-                    else if (telemChannel.IndexGroup == 2 && telemChannel.IndexChannel == 2)
+                    else if (telemChannel.IndexGroup == (byte)BlockSibTelem2.InputGroup.PowerReserve && telemChannel.IndexChannel == (byte)TelemetryChannelIndex.Power5)
                     {
                         return false;
                     }
@@ -303,12 +303,12 @@ namespace SharpLib
                     int group = _model.Config.BlockSibTelem2Channels.TelemChannels[TelemChannel].IndexGroup;
                     if (_model.Config.BlockSibTelem2Channels.IsAvgSupported)
                     {
-                        if (group == 101 ||
-                            group == 102 ||
-                            group == 105 ||
-                            group == 103 ||
-                            group == 30 ||
-                            group == 106
+                        if (group == (int)BlockSibTelem2.InputGroup.Ins2 ||
+                            group == (int)BlockSibTelem2.InputGroup.Ins1 ||
+                            group == (int)BlockSibTelem2.InputGroup.Canlog ||
+                            group == (int)BlockSibTelem2.InputGroup.TmCan ||
+                            group == (int)BlockSibTelem2.InputGroup.Ds18 ||
+                            group == (int)BlockSibTelem2.InputGroup.Lls
                             )
                         {
                             return Visibility.Visible;
