@@ -990,7 +990,7 @@ bool ThrPcnRpc_GetGroupList()
 	ProtoMjgs	prot		= _pcnConnect.Prot as ProtoMjgs;
 	// The unencrypted data is parsed first. The partially decrypted copy is tried only if that
 	// fails and the copy is non-empty.
-	MjgsPacket	packetIn	= prot.MjgsSendPacketGetAnswer(123, null, 0, 0);
+	MjgsPacket	packetIn	= prot.MjgsSendPacketGetAnswer(ProtoMjgs.CMD_GROUP_LIST, null, 0, 0);
 
 	// Проверяем ошибку чтения
 	if (packetIn == null)
@@ -1063,7 +1063,7 @@ bool ThrPcnRpc_GetObjectList()
 
 	// Запрашиваем данные от ПЦН
 	ProtoMjgs	prot		= _pcnConnect.Prot as ProtoMjgs;
-	MjgsPacket	packetIn	= prot.MjgsSendPacketGetAnswer(100, null, 0, 0);
+	MjgsPacket	packetIn	= prot.MjgsSendPacketGetAnswer(ProtoMjgs.CMD_OBJECT_LIST, null, 0, 0);
 
 	// Проверяем ошибку чтения
 	if (packetIn == null)
@@ -1162,7 +1162,7 @@ bool ThrPcnRpc_GetObjectListMD()
 		{
 		// Servers at version 0x00020002 or later, where version 2.2 corresponds to 0x00020002, use
 		// query 168 with a header of two Int32 values.
-		MjgsPacket	packetIn	= prot.MjgsSendPacketGetAnswer(168, null, 0, 0);
+		MjgsPacket	packetIn	= prot.MjgsSendPacketGetAnswer(ProtoMjgs.CMD_OBJECT_STATES, null, 0, 0);
 
 		// Проверяем ошибку чтения
 		if (packetIn == null)
@@ -1213,7 +1213,7 @@ bool ThrPcnRpc_GetObjectListMD()
 	else
 		{
 		// Older servers use query 100 with a single Int32 count header.
-		MjgsPacket	packetIn	= prot.MjgsSendPacketGetAnswer(100, null, 0, 0);
+		MjgsPacket	packetIn	= prot.MjgsSendPacketGetAnswer(ProtoMjgs.CMD_OBJECT_LIST, null, 0, 0);
 
 		// Проверяем ошибку чтения
 		if (packetIn == null)
@@ -1273,7 +1273,7 @@ bool ThrPcnRpc_GetDeviceList()
 
 	// Запрашиваем данные от ПЦН
 	ProtoMjgs	prot		= _pcnConnect.Prot as ProtoMjgs;
-	MjgsPacket	packetIn	= prot.MjgsSendPacketGetAnswer(119, null, 0, 0);
+	MjgsPacket	packetIn	= prot.MjgsSendPacketGetAnswer(ProtoMjgs.CMD_DEVICE_LIST, null, 0, 0);
 
 	// Проверяем ошибку чтения
 	if (packetIn == null)

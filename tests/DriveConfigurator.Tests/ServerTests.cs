@@ -61,7 +61,7 @@ namespace DriveConfigurator.Tests
         {
             List<MD_ObjectData> list = new List<MD_ObjectData>();
             bool isStates = prot.PcnVersion >= 0x00020002 && !prot.IsBeforeVersionDecrease;
-            MjgsPacket packet = prot.MjgsSendPacketGetAnswer(isStates ? 168 : 100, null, 0, 0);
+            MjgsPacket packet = prot.MjgsSendPacketGetAnswer(isStates ? ProtoMjgs.CMD_OBJECT_STATES : ProtoMjgs.CMD_OBJECT_LIST, null, 0, 0);
             Assert.NotNull(packet);
             int index = 0, count = 0;
             Assert.True(MS_Base.LoadBytes_Int32(packet._pData, ref index, ref count));
@@ -112,7 +112,7 @@ namespace DriveConfigurator.Tests
                 Assert.Equal(new[] { 0, 1 }, objects.ConvertAll(o => o._nDynamicState & 1));
 
                 // The device list carries passwords: encrypted after its 4-byte count
-                MjgsPacket devices = prot.MjgsSendPacketGetAnswer(119, null, 0, 0);
+                MjgsPacket devices = prot.MjgsSendPacketGetAnswer(ProtoMjgs.CMD_DEVICE_LIST, null, 0, 0);
                 Assert.Equal(4, devices._nEncryptedFrom);
                 int index = 4;
                 MS_DeviceData device = new MS_DeviceData();
@@ -120,7 +120,7 @@ namespace DriveConfigurator.Tests
                 Assert.Equal((int)SERIAL1, device._nNumber);
                 Assert.NotEqual(devices._pData, devices._pDataPartiallyDecrypted);
 
-                MjgsPacket groups = prot.MjgsSendPacketGetAnswer(123, null, 0, 0);
+                MjgsPacket groups = prot.MjgsSendPacketGetAnswer(ProtoMjgs.CMD_GROUP_LIST, null, 0, 0);
                 index = 0;
                 MS_GroupData group = new MS_GroupData();
                 Assert.True(group.LoadBytes(groups._pData, ref index, version));
