@@ -638,8 +638,8 @@ namespace DriveConfigurator
             _index = index;
             // Tactic lists are made for all ten indices, though only the entry at _index is ever
             // bound.
-            _tacticItems = new ObservableCollection<string>[10];
-            for (int i = 0; i < 10; i++)
+            _tacticItems = new ObservableCollection<string>[DeviceBlockIns.INS_COUNT];
+            for (int i = 0; i < DeviceBlockIns.INS_COUNT; i++)
             {
                 _tacticItems[i] = new ObservableCollection<string>();
             }
@@ -663,7 +663,7 @@ namespace DriveConfigurator
                 // Each list is cleared and filled again so it follows the model type on every
                 // apply; the collections themselves are kept, which keeps existing bindings
                 // working.
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < DeviceBlockIns.INS_COUNT; i++)
                 {
                     _tacticItems[i].Clear();
                     // Index 1 offers only None and Freq.

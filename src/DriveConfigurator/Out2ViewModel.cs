@@ -330,8 +330,8 @@ namespace DriveConfigurator
         {
             _index = index;
             // Two lists are made, one per output, each with the full list of tactics.
-            _tacticItems = new List<string>[2];
-            for (int i = 0; i < 2; i++)
+            _tacticItems = new List<string>[DeviceBlockOutputs.OUTPUTS_COUNT];
+            for (int i = 0; i < DeviceBlockOutputs.OUTPUTS_COUNT; i++)
             {
                 _tacticItems[i] = new List<string>();
                 _tacticItems[i].Add(SharpLib.Attributes.ToText(OutputTactic.SibirSiren));
@@ -414,9 +414,9 @@ namespace DriveConfigurator
                     _regimeItems.Add(SharpLib.Attributes.ToText(OutputRegime.Pulse_05_05));
                     // SibirMode offers only Pulse_05_05, so DelaySec is forced to 4294967294,
                     // which is uint.MaxValue minus one.
-                    if (_model.Config.BlockOutputs.Outputs[_index].DelaySec != 4294967294u)
+                    if (_model.Config.BlockOutputs.Outputs[_index].DelaySec != (uint)OutputRegime.Pulse_05_05)
                     {
-                        _model.Config.BlockOutputs.Outputs[_index].DelaySec = 4294967294u;
+                        _model.Config.BlockOutputs.Outputs[_index].DelaySec = (uint)OutputRegime.Pulse_05_05;
                         _model.Config.BlockOutputs.IsDirty = true;
                     }
                 }

@@ -111,7 +111,7 @@ namespace DriveConfigurator
             _pointViewModelColl = new ObservableCollection<PointViewModel2>();
             // Cache of view models indexed by point position, sized to the 64-point maximum.
             // Entries are created on demand in Refresh and reused across tables.
-            _pointViewModelAll = new PointViewModel2[64];
+            _pointViewModelAll = new PointViewModel2[SharpLib.TransformTable.POINTS_MAX];
             
             InputItems = new List<string>();
             // Unknow is left out, so the list holds only the selectable tables. The list is filled
@@ -192,7 +192,7 @@ namespace DriveConfigurator
 
             // The 64-point limit matches the view-model cache and the chart sources. The shift
             // writes Points[currentPointsCount], so Points must hold at least 64 entries.
-            if (currentPointsCount < 64)
+            if (currentPointsCount < SharpLib.TransformTable.POINTS_MAX)
             {
                 // Points after the selected one move up one place. The loop walks from the end so
                 // each value is copied before it is overwritten. Example: 3 points, selected 0:
@@ -219,7 +219,7 @@ namespace DriveConfigurator
             }
             else
             {
-                MessageBox.Show("Максимальное количество точек калибровки " + 64.ToString(), "Отмена операции", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show("Максимальное количество точек калибровки " + SharpLib.TransformTable.POINTS_MAX.ToString(), "Отмена операции", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
         /// <summary>
@@ -280,7 +280,7 @@ namespace DriveConfigurator
             // Ищем группы-каналы, совпадающие с выбранной таблицей калибровки
             List<SharpLib.Telem2InputIndexer> searcch = new List<SharpLib.Telem2InputIndexer>();
             // All 15 telemetry channels are scanned.
-            for (int i = 0; i < 15; i++)
+            for (int i = 0; i < SharpLib.DeviceBlockSibTelem2Channels.CHANNELS_COUNT; i++)
             {
                 SharpLib.MirevelTelemChannel telemChannelData = model.Config.BlockSibTelem2Channels.TelemChannels[i];
                 // A channel matches when its transform table index equals the numeric value of the
@@ -357,8 +357,8 @@ namespace DriveConfigurator
         /// <summary>
         /// Sized for the 64-point maximum.
         /// </summary>
-        private SharpLib.Charting.LineDataSource _data_1_OnInput = new SharpLib.Charting.LineDataSource(64);
-        private SharpLib.Charting.LineDataSource _data_2_Real = new LineDataSource(64);
+        private SharpLib.Charting.LineDataSource _data_1_OnInput = new SharpLib.Charting.LineDataSource(SharpLib.TransformTable.POINTS_MAX);
+        private SharpLib.Charting.LineDataSource _data_2_Real = new LineDataSource(SharpLib.TransformTable.POINTS_MAX);
         /// <summary>
         /// Получить ссылку на интересующую таблицу
         /// </summary> 
@@ -489,7 +489,7 @@ namespace DriveConfigurator
             // Slots past TotalPoints repeat the last point so both lines end there instead of
             // dropping to zero. Example: with 3 points, slots 3..63 hold X = 3 and the third
             // point's values. With no points every slot is 0.
-            for (int i = 0; i < 64; i++)
+            for (int i = 0; i < SharpLib.TransformTable.POINTS_MAX; i++)
             {
                 if (i < pointsCount)
                 {

@@ -68,7 +68,7 @@ namespace DriveConfigurator
                     // Unmatched text and the zero mode are ignored. An unchanged mode neither
                     // marks the block dirty nor raises notifications.
                     if (_model.Config.BlockSibTactic.In[_index].Tactic != tactic)
-                        if (tactic != 0)
+                        if (tactic != SharpLib.InputTactic.None)
                         {
                             _model.Config.BlockSibTactic.In[_index].Tactic = tactic;
                             _model.Config.BlockSibTactic.IsDirty = true;
@@ -200,8 +200,8 @@ namespace DriveConfigurator
         public InViewModel(int index)
         {
             _index = index;
-            _tacticItems = new List<string>[4];
-            for (int n = 0; n < 4; n++)
+            _tacticItems = new List<string>[SharpLib.DeviceBlockSibTactic.IN_COUNT];
+            for (int n = 0; n < SharpLib.DeviceBlockSibTactic.IN_COUNT; n++)
                 _tacticItems[n] = new List<string>();
             _tacticItems[0].Add(SharpLib.Attributes.ToText(SharpLib.InputTactic.StaffMode));
             _tacticItems[0].Add(SharpLib.Attributes.ToText(SharpLib.InputTactic.Guard));
@@ -384,8 +384,8 @@ namespace DriveConfigurator
         public OutViewModel(int index)
         {
             _index = index;
-            _tacticItems = new List<string>[3];
-            for (int n = 0; n < 3; n++)
+            _tacticItems = new List<string>[SharpLib.DeviceBlockSibTactic.OUT_COUNT];
+            for (int n = 0; n < SharpLib.DeviceBlockSibTactic.OUT_COUNT; n++)
                 _tacticItems[n] = new List<string>();
             _tacticItems[0].Add(SharpLib.Attributes.ToText(SharpLib.OutputTactic.SibirIgnition));
             _tacticItems[0].Add(SharpLib.Attributes.ToText(SharpLib.OutputTactic.Remote));
@@ -449,7 +449,7 @@ namespace DriveConfigurator
                 // chooses the telemetry lookup in the selection handler, so the two must stay in
                 // step.
                 int cnt_in = model.Typ == SharpLib.MirevelDeviceTyp.Mirag_DT_02 || model.Typ == SharpLib.MirevelDeviceTyp.Mirag_DT_03 ? 2 : 4;
-                for (int n = 0; n < 10; n++)
+                for (int n = 0; n < SharpLib.DeviceBlockIns.INS_COUNT; n++)
                 {
                     // Those two types get inputs 0..5 only; other types get all ten.
                     if( ! ((model.Typ == SharpLib.MirevelDeviceTyp.Mirag_DT_02 || model.Typ == SharpLib.MirevelDeviceTyp.Mirag_DT_03) && (n == 6 || n == 7 || n == 8 || n == 9)) )
@@ -466,7 +466,7 @@ namespace DriveConfigurator
                         _inViewModelColl.Add(_inViewModelAll[n]);
                     }
                 }
-                for (int n = 0; n < 2; n++)
+                for (int n = 0; n < SharpLib.DeviceBlockOutputs.OUTPUTS_COUNT; n++)
                 {
                     if (_outViewModelAll[n] == null)
                         _outViewModelAll[n] = new Out2ViewModel(n);
@@ -494,9 +494,9 @@ namespace DriveConfigurator
         {
             // Array sizes match the 10 inputs and 2 outputs that SetModel walks.
             _inViewModelColl = new ObservableCollection<In2ViewModel>();
-            _inViewModelAll = new In2ViewModel[10];
+            _inViewModelAll = new In2ViewModel[SharpLib.DeviceBlockIns.INS_COUNT];
             _outViewModelColl = new ObservableCollection<Out2ViewModel>();
-            _outViewModelAll = new Out2ViewModel[2];
+            _outViewModelAll = new Out2ViewModel[SharpLib.DeviceBlockOutputs.OUTPUTS_COUNT];
             InitializeComponent();
         }
         private void PART_buttonActivate_Click(object sender, RoutedEventArgs e)

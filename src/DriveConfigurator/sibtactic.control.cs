@@ -23,7 +23,7 @@ namespace DriveConfigurator
     /// <summary>
     /// Манипулируемые элементы входов
     /// </summary>
-    InViewModel[] _inViewModelAll = new InViewModel[4];
+    InViewModel[] _inViewModelAll = new InViewModel[DeviceBlockSibTactic.IN_COUNT];
 
     /// <summary>
     /// Коллекция входов - источник данных для листвью
@@ -34,7 +34,7 @@ namespace DriveConfigurator
     /// <summary>
     /// Манипулируемые элементы выходов
     /// </summary>
-    OutViewModel[] _outViewModelAll = new OutViewModel[3];
+    OutViewModel[] _outViewModelAll = new OutViewModel[DeviceBlockSibTactic.OUT_COUNT];
 
     /// <summary>
     /// Коллекция выходов - источник данных для листвью
@@ -329,7 +329,7 @@ namespace DriveConfigurator
       if (model != null)
       {
         // Создаём и заполняем мапулируемые элементы для входов
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < DeviceBlockSibTactic.IN_COUNT; i++)
         {
           // Пересоздаём (если пока не было)
           if (_inViewModelAll[i] == null)
@@ -343,7 +343,7 @@ namespace DriveConfigurator
         }
 
         // Создаём и заполняем мапулируемые элементы для выходов
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < DeviceBlockSibTactic.OUT_COUNT; i++)
         {
           // Пересоздаём (если пока не было)
           if (_outViewModelAll[i] == null)

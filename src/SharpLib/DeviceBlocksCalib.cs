@@ -180,7 +180,7 @@ namespace SharpLib
                 list.AddByte16(PointsCount, Endianess.Little);
             }
             for (int i = 0; i < Pair.Length; ++i)
-                list.AddBufferLimited(Pair[i].Buffer, 8);
+                list.AddBufferLimited(Pair[i].Buffer, MirevelCalibPair.TOTAL_SIZE);
             return list.Buffer;
         }
 
@@ -218,7 +218,7 @@ namespace SharpLib
                     PointsCount = 17;
             }
             for (int i = 0; i < Pair.Length; ++i)
-                Pair[i].Buffer = list.GetBuffer(8);
+                Pair[i].Buffer = list.GetBuffer(MirevelCalibPair.TOTAL_SIZE);
         }
     }
 

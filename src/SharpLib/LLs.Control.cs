@@ -198,7 +198,7 @@ namespace SharpLib
                 {
                     model.Config.BlockSibLls.LlsIfaces[0].BaudRate = baudRS485;
                     model.Config.BlockSibLls.LlsIfaces[1].BaudRate = baudRS232;
-                    for (int n = 0; n < 4; n++)
+                    for (int n = 0; n < DeviceBlockSibLls.SENSORS_COUNT; n++)
                     {
                         if (model.Config.BlockSibLls.LlsSensors[n].LlsEnable != 0)
                         {

@@ -32,7 +32,7 @@ namespace SharpLib
         {
             _llsSensorsViewModelColl = new ObservableCollection<LlsSensorViewModel>();
             _llsSensorsViewModelAll = new ObservableCollection<LlsSensorViewModel>();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < DeviceBlockSibLls.SENSORS_COUNT; i++)
             {
                 _llsSensorsViewModelAll.Add(new LlsSensorViewModel(i));
             }
@@ -49,7 +49,7 @@ namespace SharpLib
             _model = model;
             if (model != null)
             {
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < DeviceBlockSibLls.SENSORS_COUNT; i++)
                 {
                     // Only LlsEnable == 1 counts here. Any other nonzero value is not shown,
                     // although other checks treat any nonzero value as enabled.

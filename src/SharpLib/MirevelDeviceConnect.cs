@@ -776,7 +776,7 @@ namespace SharpLib
                 for (int i = 0; i < result.Length; i++)
                 {
                     BluetoothMac mac = new BluetoothMac();
-                    mac.Buffer = list.GetBuffer(6);
+                    mac.Buffer = list.GetBuffer(BluetoothMac.SIZE);
                     int nameLength = list.GetByte8();
                     result[i] = new BluetoothId(mac);
                     result[i].BTName = Encoding.UTF8.GetString(list.GetBuffer(nameLength));

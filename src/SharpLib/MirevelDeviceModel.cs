@@ -660,7 +660,7 @@ namespace SharpLib
             this.ObjName = "";
             this.TelNum = "";
             // 32 owner names, one per key slot. KeyTextGet likewise accepts only idx < 32.
-            this.KeyOwners = new string[32];
+            this.KeyOwners = new string[DeviceBlockKeys.KEYS_COUNT];
             this.TypLastAdded = MirevelDeviceTyp.Unknow;
 
             this.ConnectTyp = DeviceConnectTyp.Unknow;
@@ -1792,7 +1792,7 @@ namespace SharpLib
             string keyStr = "";
             MirevelDeviceConfig config = this.Config;
 
-            if (idx < 32)
+            if (idx < DeviceBlockKeys.KEYS_COUNT)
             {
                 if (config.BlockRcd != null)
                 {
@@ -1978,7 +1978,7 @@ namespace SharpLib
                 }
                 // The classic block is written only for slots 0..31. A higher idx passes the
                 // duplicate check but is not stored.
-                if (idx < 32)
+                if (idx < DeviceBlockKeys.KEYS_COUNT)
                 {
                     if (!Mem.Compare(blockKeys.Keys[idx].Buffer, keyBytes))
                     {
@@ -2129,7 +2129,7 @@ namespace SharpLib
             index++;
             foreach (MirevelDeviceModel modelRcd in this.Devices)
             {
-                if (index >= 32)
+                if (index >= DeviceBlockRs485.DEVICES_COUNT)
                     break;
 
                 ownAdd = (byte)modelRcd.Addr;
@@ -2146,7 +2146,7 @@ namespace SharpLib
 
             // Unused slots are cleared to all zeros with type Unknow. SetDevices treats the first
             // such slot as the end of the list.
-            for (; index < 32; index++)
+            for (; index < DeviceBlockRs485.DEVICES_COUNT; index++)
             {
                 ownAdd = 0;
                 ownRzd = 0;
@@ -2181,7 +2181,7 @@ namespace SharpLib
 
             DeviceBlockRs485Device[] rs485blockDevices = this.Config.BlockRs485.Devices;
 
-            for (int index = 0; index < 32; index++)
+            for (int index = 0; index < DeviceBlockRs485.DEVICES_COUNT; index++)
             {
                 int tryAdd = rs485blockDevices[index].Adr;
                 int tryRzd = rs485blockDevices[index].Razdel;

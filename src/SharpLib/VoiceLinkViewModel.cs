@@ -47,14 +47,14 @@ namespace SharpLib
         public string Val
         {
             // Returns an empty string when there is no voice block or an index falls outside 0..1.
-            get { return (_model != null && _model.Config.BlockVoice != null) ? (_index >= 0 && _index < 2 && _index2 >= 0 && _index2 < 2) ? _model.Config.BlockVoice.Points[_index].Phones[_index2] : "" : ""; }
+            get { return (_model != null && _model.Config.BlockVoice != null) ? (_index >= 0 && _index < DeviceBlockVoice.POINTS_COUNT && _index2 >= 0 && _index2 < MirevelPhonePoint.PHONES_COUNT) ? _model.Config.BlockVoice.Points[_index].Phones[_index2] : "" : ""; }
             set 
             { 
                 // A null value is ignored. Each accepted edit marks the voice block dirty so it is
                 // written back.
                 if(_model != null && _model.Config.BlockVoice != null && value != null)
                 {
-                    if (_index >= 0 && _index < 2 && _index2 >= 0 && _index2 < 2)
+                    if (_index >= 0 && _index < DeviceBlockVoice.POINTS_COUNT && _index2 >= 0 && _index2 < MirevelPhonePoint.PHONES_COUNT)
                     {
                         _model.Config.BlockVoice.Points[_index].Phones[_index2] = value;
                         _model.Config.BlockVoice.IsDirty = true;

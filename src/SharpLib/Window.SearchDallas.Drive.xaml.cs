@@ -63,7 +63,7 @@ namespace SharpLib
 			{
 				// All 8 configured ROM slots are copied, zeros included. Zero slots never match,
 				// because found zero ROMs are skipped.
-				for (int i = 0; i < 8; i++)
+				for (int i = 0; i < DeviceBlockDallas.ROMS_COUNT; i++)
 				{
 					_currentDs.Add(_model.Config.BlockDallas.Roms[i]);
 				}
@@ -204,11 +204,11 @@ namespace SharpLib
 
 				// The reply must have exactly 8 slots, and Value64 == 0 marks an empty one. For
 				// example, 3 non-zero slots give 3 rows.
-				if (romFound != null && romFound.Length == 8)
+				if (romFound != null && romFound.Length == MirevelDeviceConnect.TEMPERATURE_SENSORS_COUNT)
 				{
 					_allComplete = true;
 					_foundDs.Clear();
-					for (int i = 0; i < 8; i++)
+					for (int i = 0; i < MirevelDeviceConnect.TEMPERATURE_SENSORS_COUNT; i++)
 					{
 						if (romFound[i].Value64 != 0)
 						{

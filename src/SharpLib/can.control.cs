@@ -165,7 +165,7 @@ namespace SharpLib
 
             _canViewModelAll = new ObservableCollection<CanViewModel>();
             // Rows cover CAN inputs 0 to 16; the count must match the bounds used in CanViewModel.
-            for (int i = 0; i < 17; i++)
+            for (int i = 0; i < MirevelDiagBlockCan.CAN_COUNT; i++)
             {
                 _canViewModelAll.Add(new CanViewModel(i));
             }
@@ -190,7 +190,7 @@ namespace SharpLib
             {
                 // Each row is given the new model before being shown so its telemetry flag
                 // reflects that model.
-                for (int i = 0; i < 17; i++)
+                for (int i = 0; i < MirevelDiagBlockCan.CAN_COUNT; i++)
                 {
                     _canViewModelAll[i].ApplyViewModel(_model);
                     _canViewModelColl.Add(_canViewModelAll[i]);

@@ -13,7 +13,7 @@ namespace SharpLib
             get
             {
                 // Only indexes 0 to 16 have a name; others show an empty string.
-                if ((_index < 0) || (_index >= 17))
+                if ((_index < 0) || (_index >= MirevelDiagBlockCan.CAN_COUNT))
                     return "";
 
                 return Telem2InputIndexer.GetNameByIndexes((byte)BlockSibTelem2.InputGroup.TmCan, (byte)_index);

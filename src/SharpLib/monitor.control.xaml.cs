@@ -46,7 +46,7 @@ namespace SharpLib
             this.InitializeComponent();
 
             _canDiagViewModelColl = new ObservableCollection<CanDiagViewModel>();
-            for (var i = 0; i < 17; ++i)
+            for (var i = 0; i < MirevelDiagBlockCan.CAN_COUNT; ++i)
             {
                 _canDiagViewModelColl.Add(new CanDiagViewModel(i));
             }

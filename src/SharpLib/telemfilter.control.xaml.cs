@@ -13,7 +13,7 @@ namespace SharpLib
         /// Channels 0 to 14 are accepted. Every accessor checks TelemChannel against this limit
         /// before indexing the channel and filter arrays.
         /// </summary>
-        int _chMax = 15; //таким разрешено работать с фильтром телеметрии
+        int _chMax = DeviceBlockSibTelem2Channels.CHANNELS_COUNT; //таким разрешено работать с фильтром телеметрии
 
         #region Properties
 
@@ -454,7 +454,7 @@ namespace SharpLib
             get
             {
                 int index = InIndex;
-                if (_model != null && _model.Config.BlockIns != null && index >= 0 && index < 10)
+                if (_model != null && _model.Config.BlockIns != null && index >= 0 && index < DeviceBlockIns.INS_COUNT)
                 {
                     return ((float)_model.Config.BlockIns.Ins[index].URef / 1000d).ToString("F3").Replace(".", ","); //мВ в В
                 }
@@ -463,7 +463,7 @@ namespace SharpLib
             set
             {
                 int index = InIndex;
-                if (_model != null && _model.Config.BlockIns != null && index >= 0 && index < 10)
+                if (_model != null && _model.Config.BlockIns != null && index >= 0 && index < DeviceBlockIns.INS_COUNT)
                 {
                     // Adding 0.5 rounds to the nearest millivolt: "3,3" gives 3300. A negative
                     // value or one above 65.535 V wraps in the ushort cast.
@@ -478,7 +478,7 @@ namespace SharpLib
             get
             {
                 int index = InIndex;
-                if (_model != null && _model.Config.BlockIns != null && index >= 0 && index < 10)
+                if (_model != null && _model.Config.BlockIns != null && index >= 0 && index < DeviceBlockIns.INS_COUNT)
                 {
                     if (_model.Config.BlockIns.Ins[index].InTactic == InputTactic.Analog)
                     {

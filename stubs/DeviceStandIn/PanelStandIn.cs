@@ -465,9 +465,9 @@ namespace DeviceStandIn
                     _isBluetoothSearching = false;
                     for (int i = 0; i < MirevelDeviceConnect.BLUETOOTH_SEARCH_COUNT; i++)
                     {
-                        byte[] mac = i < _bluetooth.Count ? _bluetooth[i].Mac : new byte[6];
+                        byte[] mac = i < _bluetooth.Count ? _bluetooth[i].Mac : new byte[BluetoothMac.SIZE];
                         byte[] name = Encoding.UTF8.GetBytes(i < _bluetooth.Count ? _bluetooth[i].Name : "");
-                        result.AddBufferLimited(mac, 6);
+                        result.AddBufferLimited(mac, BluetoothMac.SIZE);
                         result.AddByte8((byte)name.Length);
                         result.AddBufferLimited(name, name.Length);
                     }

@@ -134,7 +134,7 @@ namespace DriveConfigurator.Tests
             channels[6].IndexTransformTable = (byte)Calib2Type.Table3;
             channels[6].IndexGroup = 101;
             channels[6].IndexChannel = 2;
-            MirevelTelemChannel source = channels.Take(15).Single(c => c.IndexTransformTable == (int)model.TreeStructure.SibCalib2TypSaved && (c.IndexGroup != 0 || c.IndexChannel != 0));
+            MirevelTelemChannel source = channels.Take(DeviceBlockSibTelem2Channels.CHANNELS_COUNT).Single(c => c.IndexTransformTable == (int)model.TreeStructure.SibCalib2TypSaved && (c.IndexGroup != 0 || c.IndexChannel != 0));
             using (PanelStandIn panel = new PanelStandIn(TYP, SERIAL, PASS))
             {
                 panel.SetAnalogIn2(101, 1, 7f);

@@ -110,13 +110,13 @@ namespace DriveConfigurator.Tests
             // As DoTasksTickFirmwareUpd leaves a task without a firmware file
             MirevelDeviceTask failed = model.GetTaskOrderedByType(TaskType.FirmwareUpdate);
             failed.TaskStatus = "Не указан путь файла ПО";
-            failed.TaskActiveState = 0;
+            failed.TaskActiveState = MirevelDeviceTaskActiveState.NotActive;
             failed.TaskTimestamp = Time.NowToStr(TimeStampFormat.DateTime);
             failed.TaskError = -5;
             // As DoTasksTickWriteReadBase leaves a finished write
             MirevelDeviceTask done = model.GetTaskOrderedByType(TaskType.BaseAllWrite);
             done.TaskStatus = "ОК";
-            done.TaskActiveState = 0;
+            done.TaskActiveState = MirevelDeviceTaskActiveState.NotActive;
             done.TaskTimestamp = failed.TaskTimestamp;
             done.TaskError = 1;
             // A read under way
@@ -137,7 +137,7 @@ namespace DriveConfigurator.Tests
             // Finished tasks are not run again: the tick releases the device and leaves them
             foreach (MirevelDeviceTask task in model.TaskCollOrdered)
             {
-                task.TaskActiveState = 0;
+                task.TaskActiveState = MirevelDeviceTaskActiveState.NotActive;
                 task.TaskError = 1;
             }
             State(mgr);
