@@ -21,7 +21,7 @@ namespace SharpLib
             return true;
         }
 
-        public static void Copy(byte[] src, int srcOffset, byte[] dest, int destOffset, int count)
+        public static void Copy(byte[] dest, int destOffset, byte[] src, int srcOffset, int count)
         {
             Array.Copy(src, srcOffset, dest, destOffset, count);
         }
