@@ -108,7 +108,7 @@ namespace SharpLib
 
             string modemReply = "";
             // AT-команда, возвращает OK при успехе
-            if (!ModemTalk("at", ref modemReply, 1, "ok")) { _channel.Close(); return false; }
+            if (!ModemTalk("at", ref modemReply, 1, "ok") && modemReply == "") { _channel.Close(); return false; }
 
             if (!modemReply.ToLower().Contains("ok"))
             { // unknown, error
