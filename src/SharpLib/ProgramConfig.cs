@@ -15,7 +15,7 @@ namespace SharpLib
         private string _rs232BaudRate = "115200";
         private string _modemPort = "COM1";
         private string _modemBaudRate = "9600";
-        private string _modemInitString = "AT";
+        private string _modemInitString = "";
         private string _tcpAddress = "";
         private string _tcpPort = "";
         private byte _pppAuth = 0;
