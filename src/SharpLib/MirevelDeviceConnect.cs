@@ -60,9 +60,11 @@ namespace SharpLib
         private bool _isSignInPlain;
         private int _timeoutMs;
         /// <summary>
-        /// Принятые части блоков, читаемых по частям: (адрес, тип блока) - байты частей
+        /// Принятые части блоков, читаемых по частям: (прибор, адрес, тип блока) - байты частей;
+        /// общие для всех соединений, чтобы повтор части через новое соединение с тем же прибором
+        /// продолжил блок
         /// </summary>
-        private Dictionary<string, List<byte>> _parts;
+        private static readonly Dictionary<string, List<byte>> _parts = new Dictionary<string, List<byte>>();
 
         #endregion
 
@@ -161,7 +163,6 @@ namespace SharpLib
             _isXmodem = false;
             _isSignInPlain = false;
             _timeoutMs = timeoutMs;
-            _parts = new Dictionary<string, List<byte>>();
         }
 
         private static LinkBase CreateModem(string port, int baudrate, string telNum, string initString)
@@ -652,17 +653,21 @@ namespace SharpLib
         {
             if (part < 0 || parts <= 1)
                 return answer;
-            List<byte> collected;
-            if (part == 0 || !_parts.TryGetValue(key, out collected))
+            key = (int)_typ + "." + _serial + "." + key;
+            lock (_parts)
             {
-                collected = new List<byte>();
-                _parts[key] = collected;
+                List<byte> collected;
+                if (part == 0 || !_parts.TryGetValue(key, out collected))
+                {
+                    collected = new List<byte>();
+                    _parts[key] = collected;
+                }
+                collected.AddRange(answer);
+                if (part < parts - 1)
+                    return null;
+                _parts.Remove(key);
+                return collected.ToArray();
             }
-            collected.AddRange(answer);
-            if (part < parts - 1)
-                return null;
-            _parts.Remove(key);
-            return collected.ToArray();
         }
 
         #endregion

@@ -139,6 +139,30 @@ namespace DriveConfigurator.Tests
         }
 
         [Fact]
+        public void BlockInPartsIsFilledWhenTheConnectionIsReplacedBetweenParts()
+        {
+            using (PanelStandIn panel = new PanelStandIn(TYP, SERIAL, PASS))
+            {
+                byte[] bytes = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 };
+                panel.SetBlock(0, DeviceBlockBaseTyp.Outputs2Remote, bytes);
+                int port = panel.StartTcp(0);
+                DeviceBlockBase block = new PartsBlock();
+
+                MirevelDeviceConnect device = Tcp(port, PASS);
+                Assert.True(device.Connect(TYP, SERIAL, null), device.LastError.Message);
+                Assert.True(device.ReadConfig(0, ref block, 0), device.LastError.Message);
+                Assert.True(device.ReadConfig(0, ref block, 1), device.LastError.Message);
+                // As the read/write window's retry: the link is dropped and a new connection made
+                device.Disconnect(true);
+                device = Tcp(port, PASS);
+                Assert.True(device.Connect(TYP, SERIAL, null), device.LastError.Message);
+                Assert.True(device.ReadConfig(0, ref block, 2), device.LastError.Message);
+                Assert.Equal(bytes, ((PartsBlock)block).Bytes);
+                device.Disconnect(false);
+            }
+        }
+
+        [Fact]
         public void DiagnosticAndServiceBlocksAreReadFromThePanel()
         {
             using (PanelStandIn panel = new PanelStandIn(TYP, SERIAL, PASS))
