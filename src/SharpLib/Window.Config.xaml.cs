@@ -606,13 +606,13 @@ namespace SharpLib
         }
 
         /// <summary>
-        /// Settings are saved on every close, including Cancel, since Closing fires for any close.
+        /// Settings are saved only when the dialog was accepted (OK or the news button).
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             // Выход
             
-            Program.Config.PrefConfig.Save(this);
+            if (DialogResult == true) Program.Config.PrefConfig.Save(this);
         }
 
         private void OkClick(object sender, RoutedEventArgs e)
