@@ -126,6 +126,7 @@ namespace SharpLib
 		private void OnThreadFinished ( object sender, object data )
 		{
 			_thread = null;
+			PART_buttonStart.IsEnabled = true;
 			if ( _allComplete )
 			{
 				Close();
@@ -364,8 +365,9 @@ namespace SharpLib
 									var sbinResult = sbin.DecodeBlock(packetReceive);
 									if ( sbinResult == SbinResult.Ok )
 									{
-										// Only an accepted packet restarts the attempt count.
-										attempt = 0;
+										// Only an accepted packet restarts the attempt count; the
+										// loop's increment makes it 0 for the next packet.
+										attempt = -1;
 										// Если последний блок, выходим из цикла
 										if ( sbin.NextBlock() == false )
 										{
