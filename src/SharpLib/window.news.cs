@@ -64,11 +64,16 @@ namespace SharpLib
         }
 
         /// <summary>
-        /// Saving preferences window on closing event.
+        /// Saving preferences window on closing event; "Больше не показывать" turns news off.
         /// </summary>
 		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
             Program.Config.PrefNews.Save(this);
+            if (PART_checkBoxNoShow.IsChecked == true)
+            {
+                Program.Config.NewsEnable = PrefWindowConfig.NO;
+                Program.SaveConfig();
+            }
 		}
 
         /// <summary>
