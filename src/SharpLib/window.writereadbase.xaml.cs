@@ -1591,9 +1591,9 @@ namespace SharpLib
                             {
                                 #region Создаем или меняем устройство на шине RS-485
 
-                                // Slot addresses 129 and 130 become module numbers 0 and 1 in
+                                // Slot addresses 129 and 130 become module numbers 1 and 2 in
                                 // messages.
-                                int modAdr = module.Addr - 129;
+                                int modAdr = module.Addr - 129 + 1;
                                 MirevelDeviceModel sdmRs485 = null;
                                 //
                                 if (dbv.DeviceTyp == MirevelDeviceTyp.Sibir_100)
