@@ -155,7 +155,10 @@ string dirName = Program.DirName;
 
 	// Проверяем, что папка существует
 	if (Directory.Exists(dirName) == false)
-		return true;
+		{
+		_strErr = "Не найдена папка модуля связи: " + dirName;
+		return false;
+		}
 
 	// Получаем все подходящие файлы модуля MS_ServerClientLib
 	string[] mscLibFiles =
@@ -164,8 +167,6 @@ string dirName = Program.DirName;
 	// Проверяем, что есть хоть один файл
 	if (mscLibFiles.Length == 0)
 		{
-		// When the program folder is missing, the method returns true before this check without
-		// creating a connection, so callers then proceed with _pcnConnect still null.
 		_strErr = 
 			"Не найдено ни одного файла MS_ServerClientLib*.dll в папке: "
 			+ dirName;
