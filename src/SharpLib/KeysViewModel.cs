@@ -53,9 +53,7 @@ namespace SharpLib
 		{
 			get
 			{
-				// _model.KeyOwners[_idx] is read before the length check, so an index past the
-				// array throws here instead of returning "".
-				if (_model == null || _model.KeyOwners[_idx] == null || _idx >= _model.KeyOwners.Length)
+				if (_model == null || _idx >= _model.KeyOwners.Length || _model.KeyOwners[_idx] == null)
 				{
 					return "";
 				}
@@ -107,11 +105,9 @@ namespace SharpLib
 		public void ApplyViewModel(MirevelDeviceModel model)
 		{
 			_model = model;
-			_confRazdel = model.Config;
-			// Config is read from model above, so a null model would throw before reaching this
-			// check.
 			if (model != null)
 			{
+				_confRazdel = model.Config;
 				OnPropertyChanged("KeyText");
 				OnPropertyChanged("KeyOwner");
 			}
