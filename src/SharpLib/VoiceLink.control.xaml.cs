@@ -103,8 +103,7 @@ namespace SharpLib
             CheckBox cb = sender as CheckBox;
             if (cb != null)
             {
-                // Tag is bound to the row's Index, which is network index plus phone index, so it
-                // ranges from 0 to 2.
+                // Tag is bound to the row's Index, its position in the list (0 to 3).
                 int idx = (int)ExtensionObject.ToUInt32Ex(cb.Tag);
 
                 ICollectionView dataView = CollectionViewSource.GetDefaultView(_voiceLinkViewModelColl);

@@ -30,8 +30,8 @@ namespace SharpLib
         /// </summary>
         public int Index
         {
-            // Sum of the two indices. Example: (1,1) gives 2 and (0,0) gives 0.
-            get { return _index + _index2; }
+            // The row's position: network × phones per network + phone. Example: (1,1) gives 3.
+            get { return _index * MirevelPhonePoint.PHONES_COUNT + _index2; }
         }
 
 
