@@ -438,10 +438,12 @@ namespace SharpLib
                     t.Config.BlockSibTrack2.FactorA = (byte)value;
                     t.Config.BlockSibTrack2.IsDirty = true;
                 }
-                // Only the formula text box is rebound here. Rebinding everything would reassign
-                // the slider while it is being dragged.
+                // Only the formula text box and the slider's label are rebound here. Rebinding
+                // everything would reassign the slider while it is being dragged.
                 PART_textBoxFormula.DataContext = null;
                 PART_textBoxFormula.DataContext = this;
+                PART_labelFactorA.DataContext = null;
+                PART_labelFactorA.DataContext = this;
                 // The redraw reads the factors back from the model, so it must run after they are
                 // written above.
                 this.GraphRedraw();
@@ -478,6 +480,8 @@ namespace SharpLib
                 }
                 PART_textBoxFormula.DataContext = null;
                 PART_textBoxFormula.DataContext = this;
+                PART_labelFactorB.DataContext = null;
+                PART_labelFactorB.DataContext = this;
                 this.GraphRedraw();
             }
         }
