@@ -286,6 +286,7 @@ namespace SharpLib
             {
                 config.IsLogEnableOnDevice = true;
             }
+            config.LogDaysRecalculate();     // Расчет активности.
 
             _blockLogColl.Add(config);
             // Saving here keeps a file on disk for every fixed profile.
