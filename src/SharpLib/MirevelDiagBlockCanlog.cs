@@ -32,8 +32,8 @@ namespace SharpLib
         AxleLoad = 10,
         [Description("Пробег до ТО, км")]
         ServiceDistance = 11,
-        [Description("Мгновенный расход топлива, л/ч")]
-        FuelRate = 12
+        [Description("GPS Z-axis")]
+        GpsZAxis = 12
     }
 
     /// <summary>
