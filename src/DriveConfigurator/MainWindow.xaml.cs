@@ -586,6 +586,7 @@ namespace DriveConfigurator
             MirevelDeviceModel read = _manager.DoTasksTick();
             if (read != null && !read.IsDeviceDeleted)
                 read.Save();
+            PART_tabsControl.PART_stiTasksControl.Refresh();
 
             int controllers = 0, tasks = 0, done = 0, errors = 0;
             _manager.DoTasksState(ref controllers, ref tasks, ref done, ref errors);
