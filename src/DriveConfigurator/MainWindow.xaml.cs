@@ -221,7 +221,12 @@ namespace DriveConfigurator
         {
             WindowSearchKeysInConf window = new WindowSearchKeysInConf(_manager);
             if (window.ShowDialog() == true && window.SelectedKey != null)
-                SelectDevice(_manager.Search(window.SelectedKey.Serial));
+            {
+                // Вкладка ключей откроется на найденном ключе
+                MirevelDeviceModel model = _manager.Search(window.SelectedKey.Serial);
+                model.KeySelected = window.SelectedKey.Index;
+                SelectDevice(model);
+            }
         }
 
         private List<MirevelDeviceTyp> GetDeviceTypes()
