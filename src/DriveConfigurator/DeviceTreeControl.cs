@@ -36,30 +36,45 @@ namespace DriveConfigurator
         }
 
         /// <summary>
-        /// Построить дерево заново по моделям; выбирается узел текущей модели
+        /// Построить дерево заново по моделям; выбирается узел текущей модели, записанный в её
+        /// TreeStructure до перестроения (модуль, интерфейсы, диагностика или само устройство)
         /// </summary>
         public void Build(IEnumerable<MirevelDeviceModel> models, MirevelDeviceModel current)
         {
+            DeviceTreeStructure ts = current != null ? current.TreeStructure : new DeviceTreeStructure();
+            bool[] moduleSelected = (bool[])ts.ModuleSelected.Clone();
+            bool ifacesSelected = ts.IfacesSelected;
+            bool diagnosticsSelected = ts.DiagnosticsSelected;
+
             Items.Clear();
             foreach (MirevelDeviceModel model in models)
             {
                 DeviceTreeItemSti sti = new DeviceTreeItemSti(model);
                 Items.Add(sti.Node);
+                TreeViewItemEx selected = sti.Node;
 
                 if (model.Typ == MirevelDeviceTyp.Sibir_100)
                 {
-                    sti.Node.Items.Add(new DeviceTreeItemModule(model, 129).Node);
-                    sti.Node.Items.Add(new DeviceTreeItemModule(model, 130).Node);
+                    for (int i = 0; i < moduleSelected.Length; i++)
+                    {
+                        TreeViewItemEx node = new DeviceTreeItemModule(model, 129 + i).Node;
+                        sti.Node.Items.Add(node);
+                        if (moduleSelected[i]) selected = node;
+                    }
                 }
                 if (model.Typ == MirevelDeviceTyp.Mirag_DT_01 || model.Typ == MirevelDeviceTyp.Mirag_DT_02 || model.Typ == MirevelDeviceTyp.Mirag_DT_03)
                 {
-                    sti.Node.Items.Add(new DeviceTreeItemIfaces(model).Node);
-                    sti.Node.Items.Add(new DeviceTreeItemDiagnostics(model).Node);
+                    TreeViewItemEx ifaces = new DeviceTreeItemIfaces(model).Node;
+                    TreeViewItemEx diagnostics = new DeviceTreeItemDiagnostics(model).Node;
+                    sti.Node.Items.Add(ifaces);
+                    sti.Node.Items.Add(diagnostics);
+                    if (ifacesSelected) selected = ifaces;
+                    if (diagnosticsSelected) selected = diagnostics;
                 }
 
                 sti.Node.IsExpanded = model.TreeStructure.StiExpanded;
                 if (model == current)
-                    sti.Node.IsSelected = true;
+                    selected.IsSelected = true;
             }
         }
     }
