@@ -119,7 +119,7 @@ namespace SharpLib
             {
                 for (int idx = 0; idx < DS_SENSOR_MAX_COUNT; idx++)
                 {
-                    if (_model.Config.BlockDallas.Roms[idx].Value64 != 0)
+                    if (_model.Config.BlockDallas != null && _model.Config.BlockDallas.Roms[idx].Value64 != 0)
                     {
                          // The view model is refreshed before it is added, so the row appears with
                          // the current id and telemetry flag.
